@@ -1,0 +1,17 @@
+namespace ZalroRel.Dialogs
+{
+    /// <summary>
+    /// Pairs a parameter name with the error message reported for it.
+    /// </summary>
+    public class ClassicErrorString
+    {
+        public string ParameterName { get; private set; }
+        public string ErrorMessage { get; private set; }
+
+        public ClassicErrorString(string parameterName, string errorMessage)
+        {
+            ParameterName = parameterName;
+            ErrorMessage = errorMessage;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Data;
+
+namespace ZalroRel.ValueConverters
+{
+    public class IsDifferentConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // value is bool
+            bool value2 = (bool)value;
+            // Returns colour names as strings, so the binding target has to convert them to a
+            // brush.
+            if (!value2)
+            {
+                return "Black";
+            }
+            return "Red";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

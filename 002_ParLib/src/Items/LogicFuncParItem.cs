@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+
+namespace ParLib.Items {
+    [DataContract]
+    public class LogicFuncParItem : ParItem {
+        public const int TYPEID = 52;
+
+        public const int OFFSET_VALUE = 0;
+        public const int OFFSET_NAME = 4;
+
+        public const int LENGTH_VALUE = 4;
+        public const int LENGTH_NAME = 16;
+
+        public const int LENGTH = 20;
+        public LogicFuncParItem() {
+        }
+    }
+}
