@@ -126,7 +126,7 @@ namespace ParLib
                         foreach (var option in lst.Positions)
                         {
                             if (option.Value == lst.Value)
-                                return (option.Value == 1) ? UnitSelection.SI : UnitSelection.English;
+                                return (option.Value == 1) ? UnitSelection.Metric : UnitSelection.English;
                         }
                     }
                 }

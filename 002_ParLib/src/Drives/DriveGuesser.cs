@@ -84,7 +84,7 @@ namespace ParLib.Drives
                     // The rate the port had before is tried first, since it is the most likely to
                     // still match the drive.
                     int? startingBaudRate = COMPort.BaudRate;
-                    COMPort.Initilize(portName, baudRate: 115200, parity: Parity.None, dataBits: 8, stopBits: StopBits.One, readTimeout: 50, transmissionTimeout: 535, mute: false, DTROff: false);
+                    COMPort.Initilize(portName, baudRate: 115200, parity: Parity.None, dataBits: 8, stopBits: StopBits.One, readTimeout: 50, writeTimeout: 535);
                     Tuple<bool, EDriveType, string> result = Tuple.Create(false, EDriveType.NONE, "");
                     bool COMPortBusy = false;
                     try
@@ -243,7 +243,7 @@ namespace ParLib.Drives
         {
             ManualResetEvent waiter = new ManualResetEvent(false);
             // Shorter timeout than the HPV probe, so a wrong rate fails quickly.
-            DetectFirmwareWorker fw = new DetectFirmwareWorker(transmissionTimeout: 200);
+            DetectFirmwareWorker fw = new DetectFirmwareWorker(timeout: 200);
             EDriveType driveType = EDriveType.NONE;
             string version = "";
             bool isThisType = true;
@@ -279,8 +279,8 @@ namespace ParLib.Drives
         private Tuple<bool, EDriveType, string> getLegacyVersion()
         {
             ManualResetEvent waiter = new ManualResetEvent(false);
-            // resetFirmwareChecks is set so earlier detections do not affect this one.
-            DownloadWorker dw = new DownloadWorker(transmissionTimeout: 200, resetFirmwareChecks: true);
+            // Detection needs only the drive's identity, not its parameters.
+            DownloadWorker dw = new DownloadWorker(timeout: 200, justDriveInfo: true);
             bool isThisType = true;
             EDriveType driveType = EDriveType.NONE;
             string version = "";
@@ -330,7 +330,7 @@ namespace ParLib.Drives
                 }
             }
             ReadValueParam versionMessage = new ReadValueParam(77, 1);
-            MemoBusDownloadWorker worker = new MemoBusDownloadWorker();
+            MemoBusDownloadWorker worker = new MemoBusDownloadWorker(535);
             EDriveType driveType = EDriveType.NONE;
             bool isIxbeza = true;
             string versionString = "";
@@ -421,7 +421,7 @@ namespace ParLib.Drives
         {
             ReadValueParam subversionMessage = new ReadValueParam(21701, 1);
             int? version = null;
-            MemoBusDownloadWorker worker = new MemoBusDownloadWorker();
+            MemoBusDownloadWorker worker = new MemoBusDownloadWorker(535);
             worker.TransmitReceiveSingle(subversionMessage, receivedData =>
             {
                 byte[] data = new byte[] { receivedData[6], receivedData[7] };

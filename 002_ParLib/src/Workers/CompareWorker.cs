@@ -385,7 +385,7 @@ namespace ParLib.Workers
                     ParItem search = null;
                     if (ParUtilities.IsAlias(item.Name))
                     {
-                        string[] aliases = ParUtilities.GetAliases(item.Name);
+                        var aliases = ParUtilities.GetAliases(item.Name);
                         // Uses the first alias that exists in the other file; later aliases are
                         // skipped once one is found.
                         foreach (string s in aliases)

@@ -8,11 +8,9 @@ using ParLib.Protocols;
 using ParLib.Protocols.UploadDownload.Messages.MemoBus;
 using ParLib.Items;
 using Newtonsoft.Json;
-using ParLib.Profiles;
 using ParLib.Drives;
 using ParLib.Workers;
 using System.Windows;
-using ParLib.TuningCurve;
 using ParLib.Protocols.UploadDownload;
 
 namespace ParLib.Workers
@@ -614,7 +612,8 @@ namespace ParLib.Workers
             {
                 message.setN(1);
             }
-            // The CRC is appended on every attempt, so a retried message gets another CRC.
+            // Count and CRC are set again on every attempt; they replace the earlier ones, so a
+            // retry sends the same frame.
             message.appendCRC();
             errorCode = default(Int32?);
             byte[] buffer;

@@ -1,4 +1,5 @@
 using ParLib.Items;
+using ParLib.Protocols;
 using ParLib.Protocols.UploadDownload;
 using ParLib.Protocols.UploadDownload.Messages;
 using System;
