@@ -30,7 +30,7 @@ using System.Collections;
 using ParLib.Workers;
 using ParLib.Compare.Results;
 using ParLib.Protocols;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using MessageBox = System.Windows.MessageBox; //Disambiguate this shit
 using Newtonsoft.Json;
 using System.Reflection;
@@ -68,7 +68,7 @@ namespace ZalroRel
         private bool connectingToDrive = false;
         public bool downloadQueued = false;
         private DriveView _SelectedDrive = null;
-        private EDriveType _currentDriveType = EDriveType.All;
+        private EDriveType _currentDriveType = EDriveType.ANY;
         private string _driveVersion = "";
         public bool isNetworkingUIEnabled = false;
         private bool advancedUser = false;
@@ -296,13 +296,13 @@ namespace ZalroRel
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
                 Drives.Add(view);
             }
-            if ((currentDriveType & EDriveType.Quattro) == EDriveType.Quattro)
+            if ((currentDriveType & EDriveType.QUATTRO) == EDriveType.QUATTRO)
             {
                 var view = new DriveView(new Quattro(), "Quattro");
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
                 Drives.Add(view);
             }
-            if ((currentDriveType & EDriveType.Hpv600) == EDriveType.Hpv600)
+            if ((currentDriveType & EDriveType.HPV600) == EDriveType.HPV600)
             {
                 var view = new DriveView(new Hpv600(), "Hpv600");
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
@@ -315,27 +315,27 @@ namespace ZalroRel
                 Drives.Add(view);
             }
 
-            if ((currentDriveType & EDriveType.Hpv900S1) == EDriveType.Hpv900S1)
+            if ((currentDriveType & EDriveType.HPV900S1) == EDriveType.HPV900S1)
             {
                 var view = new DriveView(new Hpv900S1(), "Hpv900S1");
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
                 Drives.Add(view);
             }
-            if ((currentDriveType & EDriveType.Hpv900S2) == EDriveType.Hpv900S2)
+            if ((currentDriveType & EDriveType.HPV900S2) == EDriveType.HPV900S2)
             {
                 var view = new DriveView(new Hpv900S2(), "Hpv900S2");
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
                 Drives.Add(view);
             }
 
-            if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode)
+            if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE)
             {
                 var view = new DriveView(new Quattro(), "Quattro in programming mode");
                 view.PropertyChanged += SelectedDrive_PropertyChanged;
                 Drives.Add(view);
             }
 
-            if ((currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+            if ((currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
                 // Programming-mode entries reuse the Quattro and Hpv900S2 drive objects. Callers
                 // tell them apart by currentDriveType, not by the drive object.
@@ -346,7 +346,7 @@ namespace ZalroRel
 
             NotifyPropertyChanged("Drives");
 
-            if (currentDriveType != EDriveType.Unknown && currentDriveType != EDriveType.UnknownComError)
+            if (currentDriveType != EDriveType.NONE && currentDriveType != EDriveType.COMM_ERROR)
             {
                 // Only an unambiguous detection, exactly one candidate, is selected automatically.
                 // With several candidates the user has to choose.
@@ -358,7 +358,7 @@ namespace ZalroRel
                     }
                 }
             }
-            else if (currentDriveType != EDriveType.UnknownComError)
+            else if (currentDriveType != EDriveType.COMM_ERROR)
             {
                 // WaitOne(0) does not block. If the dialog is already open, another detection
                 // result is dropped instead of stacking a second modal dialog. The same rule
@@ -1039,7 +1039,7 @@ namespace ZalroRel
         {
             // Drives in programming mode cannot exchange parameters. Returning true lets
             // ConnectToDrive close the port.
-            if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode || (currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+            if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
                 MessageBox.Show("The connected drive is currently in programming mode.", "Drive Mode", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return true;
@@ -1110,7 +1110,7 @@ namespace ZalroRel
 
         private bool UploadButton_Click()
         {
-            if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode || (currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+            if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
                 MessageBox.Show("The connected drive is currently in programming mode.", "Drive Mode", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return true;
@@ -1197,7 +1197,7 @@ namespace ZalroRel
 
         private bool UploadCurrentButton_Click()
         {
-            if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode || (currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+            if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
                 MessageBox.Show("The connected drive is currently in programming mode.", "Drive Mode", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return true;
@@ -1442,7 +1442,7 @@ namespace ZalroRel
             {
                 try
                 {
-                    if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode || (currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+                    if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
                     {
                         MessageBox.Show("The connected drive is currently in programming mode.", "Drive Mode", MessageBoxButton.OK, MessageBoxImage.Hand);
                     }
@@ -1999,7 +1999,7 @@ namespace ZalroRel
                             // Unknown returns early; the finally block still runs and closes the
                             // port. UnknownComError skips the detected action, and shouldClosePort
                             // stays true.
-                            if (driveType == EDriveType.Unknown)
+                            if (driveType == EDriveType.NONE)
                             {
                                 if (noDrive != null)
                                 {
@@ -2007,7 +2007,7 @@ namespace ZalroRel
                                 }
                                 return;
                             }
-                            if (driveType != EDriveType.UnknownComError)
+                            if (driveType != EDriveType.COMM_ERROR)
                             {
                                 // The detected action returns whether the port should be closed
                                 // afterwards. Actions that return false keep the port open for
@@ -2107,7 +2107,7 @@ namespace ZalroRel
             {
                 // && binds tighter than ||, so a Quattro programming-mode drive enables this even
                 // while connecting.
-                return this.connectingToDrive == false && this.currentDriveType == EDriveType.HpvProgrammingMode || this.currentDriveType == EDriveType.QuattroProgrammingMode;
+                return this.connectingToDrive == false && this.currentDriveType == EDriveType.HPV_IN_PROGRAMMING_MODE || this.currentDriveType == EDriveType.QUATTRO_IN_PROGRAMMING_MODE;
             }
         }
 
@@ -2658,10 +2658,10 @@ namespace ZalroRel
             {
                 // Firmware upload needs a programming-mode drive. A Quattro or Hpv900S2 in normal
                 // mode gets a hint to switch modes.
-                if ((currentDriveType & EDriveType.HpvProgrammingMode) != EDriveType.HpvProgrammingMode && (currentDriveType & EDriveType.QuattroProgrammingMode) != EDriveType.QuattroProgrammingMode)
+                if ((currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) != EDriveType.HPV_IN_PROGRAMMING_MODE && (currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) != EDriveType.QUATTRO_IN_PROGRAMMING_MODE)
                 {
                     //Check to see if drive is known and say it's not available
-                    if ((currentDriveType & EDriveType.Quattro) == EDriveType.Quattro || (currentDriveType & EDriveType.Hpv900S2) == EDriveType.Hpv900S2)
+                    if ((currentDriveType & EDriveType.QUATTRO) == EDriveType.QUATTRO || (currentDriveType & EDriveType.HPV900S2) == EDriveType.HPV900S2)
                     {
                         MessageBox.Show("The connected drive is not currently in programming mode", "Drive Mode", MessageBoxButton.OK, MessageBoxImage.Hand);
                     }
@@ -2676,7 +2676,7 @@ namespace ZalroRel
 
                 System.IO.Ports.SerialPort port = null;
                 
-                if ((currentDriveType & EDriveType.QuattroProgrammingMode) == EDriveType.QuattroProgrammingMode)
+                if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE)
                 {
                     dialog = DialogFactory.createQuattroFirmwareOpenFileDialog("Quattro Firmware Upload");
                     // Quattro runs at 57600 baud and HPV900 at 115200. On cancel, the port object
@@ -2684,7 +2684,7 @@ namespace ZalroRel
                     port = new SerialPort(this.SelectedPort.Name, 57600, Parity.None, 8, StopBits.One);
                     
                 }
-                else if ((currentDriveType & EDriveType.HpvProgrammingMode) == EDriveType.HpvProgrammingMode)
+                else if ((currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
                 {
                     dialog = DialogFactory.createHPV900FirmwareOpenFileDialog("HPV900 Firmware Upload");
                     port = new SerialPort(this.SelectedPort.Name, 115200, Parity.None, 8, StopBits.One);

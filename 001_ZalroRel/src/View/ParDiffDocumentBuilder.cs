@@ -79,7 +79,7 @@ namespace ZalroRel.View
             return this;
         }
 
-        public ParDiffDocumentBuilder Append(DiffResult diff)
+        public ParDiffDocumentBuilder Append(CompareParameters diff)
         {
             TableRowGroup diffGroup = new TableRowGroup();
             
@@ -156,7 +156,7 @@ namespace ZalroRel.View
             return this;
         }
 
-        public ParDiffDocumentBuilder AppendIfDifferent(DiffResult diff)
+        public ParDiffDocumentBuilder AppendIfDifferent(CompareParameters diff)
         {
             // Matching results add nothing and leave both counters unchanged, so here ResultCount
             // always equals DifferenceCount.
@@ -481,7 +481,7 @@ namespace ZalroRel.View
             return row;
         }
 
-        public TableRow BuildComparison(DiffResult diff, Table t)
+        public TableRow BuildComparison(CompareParameters diff, Table t)
         {
             TableRow row = new TableRow();
             

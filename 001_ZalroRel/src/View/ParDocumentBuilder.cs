@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Table = System.Windows.Documents.Table;
+using ListItem = ZalroRel.ViewModels.Items.ListItem;
 
 namespace ZalroRel.View
 {

@@ -12,6 +12,7 @@ using ParLib.Items;
 
 using ZalroRel.ViewModels;
 using ZalroRel.ViewModels.Items;
+using ParItemFactory = ZalroRel.ViewModels.Items.ParItemFactory;
 using ParLib.Workers;
 using ParLib.Compare.Results;
 using IxbezaResults = ParLib.Compare.IxbezaResults;

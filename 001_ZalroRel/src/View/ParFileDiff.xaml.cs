@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ZalroRel.ViewModels;
 using ZalroRel.ViewModels.Items;
+using ParItemFactory = ZalroRel.ViewModels.Items.ParItemFactory;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 

@@ -86,7 +86,7 @@ namespace ZalroRel.View {
             InitializeComponent();
             DataContext = this;
 
-            storeInPreviousCommand = new Command(StoreInPrevious);
+            storeInPreviousCommand = new GenericCommand(StoreInPrevious);
 
             foreach (TreeNodeViewModel node in roots) {
                 this.roots.Add(node);

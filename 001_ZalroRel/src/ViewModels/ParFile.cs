@@ -10,6 +10,7 @@ using ParLib.Items;
 using ParLib.Workers;
 using ZalroRel.Hooks;
 using ZalroRel.ViewModels.Items;
+using ParItem = ZalroRel.ViewModels.Items.ParItem;
 using System.Windows;
 
 namespace ZalroRel.ViewModels

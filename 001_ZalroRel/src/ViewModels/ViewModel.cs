@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace ZalroRel.ViewModels
 {
@@ -12,7 +13,7 @@ namespace ZalroRel.ViewModels
         /// the call could give a NullReferenceException; in practice these view models are used on
         /// the UI thread.
         /// </summary>
-        protected void NotifyPropertyChanged(string propertyName)
+        protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));

@@ -4,7 +4,6 @@ using ZalroRel.ViewModels.Items;
 using ParLib;
 using ParLib.Drives;
 using ParLib.Items;
-using ParLib.Text;
 
 namespace ZalroRel.View.Builders
 {

@@ -5,6 +5,7 @@ using ParLib.Items;
 using System.Collections.ObjectModel;
 using ZalroRel.ViewModels;
 using ZalroRel.ViewModels.Items;
+using ParItem = ParLib.Items.ParItem;
 using System.Linq;
 
 namespace ZalroRel.View.Builders
@@ -70,7 +71,7 @@ namespace ZalroRel.View.Builders
             if (parx == null || parx.Items == null)
                 return;
 
-            UnitSelection us = ParUtilities.FindUnitSelect(parx, UnitSelection.None);
+            UnitSelection us = ParUtilities.FindUnitSelect(parx, UnitSelection.NONE);
 
             //Add func list
             var LogicList = new ObservableCollection<LogicFuncItem>();

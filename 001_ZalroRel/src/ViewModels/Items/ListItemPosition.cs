@@ -1,6 +1,5 @@
 using ZalroRel.ViewModels;
 using ParLib.Items;
-using ParLib.Protocols.UploadDownload.Messages.ListBus;
 using ParLib.Protocols;
 
 

@@ -686,16 +686,16 @@ namespace ZalroRel.ViewModels.Items
             {
                 // The default palette is applied first and the lock is set afterwards, because
                 // SetColorPalette returns early once allowPalletChanges is false.
-                SetColorPalette((int)Formatting.ColorPalette.Default);
+                SetColorPalette(PALETTE_DEFAULT);
                 this.allowPalletChanges = false;
             }
             else if (!_ValueIsValid)
             {
-                SetColorPalette((int)Formatting.ColorPalette.Error);
+                SetColorPalette(PALETTE_ERROR);
             }
             else if (!CheckIfDefault())
             {
-                SetColorPalette((int) Formatting.ColorPalette.IsModified);
+                SetColorPalette(PALETTE_CHANGED);
             }
 
             if (IsModified != null)
@@ -732,7 +732,7 @@ namespace ZalroRel.ViewModels.Items
             switch (palette)
             {
 
-                case (int)Formatting.ColorPalette.Error:
+                case PALETTE_ERROR:
                     NameForeground = errorForeground;
                     NameBackground = errorBackground;
                     ValueForeground = errorForeground;
@@ -746,7 +746,7 @@ namespace ZalroRel.ViewModels.Items
                     UnitStringForeground = errorForeground;
                     UnitStringBackground = errorBackground;
                     break;
-                case (int)Formatting.ColorPalette.Pallet1:
+                case PALETTE_DISABLED:
                     NameForeground = Brushes.Gray;
                     NameBackground = Brushes.LightGray;
                     ValueForeground = Brushes.Gray;
@@ -760,7 +760,7 @@ namespace ZalroRel.ViewModels.Items
                     UnitStringForeground = Brushes.Gray;
                     UnitStringBackground = Brushes.LightGray;
                     break;
-                case (int)Formatting.ColorPalette.IsModified:
+                case PALETTE_CHANGED:
                     NameForeground = this._DefaultNameForeground;
                     NameBackground = this._DefaultNameBackground;
                     ValueForeground = this.ChangedFromDriveDefaultForeground;
@@ -774,7 +774,7 @@ namespace ZalroRel.ViewModels.Items
                     UnitStringForeground = this._DefaultUnitStringForeground;
                     UnitStringBackground = this._DefaultUnitStringBackground;
                     break;
-                case (int)Formatting.ColorPalette.Default:
+                case PALETTE_DEFAULT:
                 default:
                     NameForeground = this._DefaultNameForeground;
                     NameBackground = this._DefaultNameBackground;
@@ -822,16 +822,16 @@ namespace ZalroRel.ViewModels.Items
                 {
                     if (CheckIfDefault())
                     {
-                        SetColorPalette((int)Formatting.ColorPalette.Default);
+                        SetColorPalette(PALETTE_DEFAULT);
                     }
                     else
                     {
-                        SetColorPalette((int)Formatting.ColorPalette.IsModified);
+                        SetColorPalette(PALETTE_CHANGED);
                     }
                 }
                 else
                 {
-                    SetColorPalette((int)Formatting.ColorPalette.Error);
+                    SetColorPalette(PALETTE_ERROR);
                 }
             }
             else
@@ -840,11 +840,11 @@ namespace ZalroRel.ViewModels.Items
                 {
                     if (!CheckIfDefault())
                     {
-                        SetColorPalette((int)Formatting.ColorPalette.IsModified);
+                        SetColorPalette(PALETTE_CHANGED);
                     }
                     else
                     {
-                        SetColorPalette((int)Formatting.ColorPalette.Default);
+                        SetColorPalette(PALETTE_DEFAULT);
                     }
                 }
             }

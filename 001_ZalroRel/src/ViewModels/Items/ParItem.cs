@@ -1,4 +1,3 @@
-using ZalroRel.MVVM.Commands;
 using System;
 using System.Linq;
 using System.Text;

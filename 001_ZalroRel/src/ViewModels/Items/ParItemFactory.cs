@@ -1,7 +1,4 @@
-using ZalroRel.Filters;
-using ZalroRel.MVVM.Commands;
 using ZalroRel.ViewModels;
-using ZalroRel.ViewModels.MenuItems;
 using ParLib.Items;
 using System;
 
