@@ -655,7 +655,10 @@ namespace ParLib.Workers
                 {
                     this.AreDifferences = true;
                 }
-                ((IncompatibleTypesResult)result).SelectedItem = leftLogicFunc_;
+                if (result is IncompatibleTypesResult)
+                {
+                    ((IncompatibleTypesResult)result).SelectedItem = leftLogicFunc_;
+                }
 
                 IncrementProgress(result);
             }

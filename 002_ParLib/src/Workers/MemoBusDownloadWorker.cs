@@ -546,14 +546,22 @@ namespace ParLib.Workers
             }
         }
 
+        // The iterator whose current parameter has been tested; a new or reset iterator stands on
+        // its first parameter, which is tested before stepping on.
+        private ParamIterator testedIter;
+
         private bool ScrollToValidParam(ParamIterator iter)
         {
             var found = false;
             while (!found)
             {
-                if (iter.hasNext())
+                if (testedIter != iter || iter.hasNext())
                 {
-                    iter.nextParam();
+                    if (testedIter == iter)
+                    {
+                        iter.nextParam();
+                    }
+                    testedIter = iter;
                     // A parameter counts only when it matches the firmware, is in a valid menu,
                     // fits the control mode and has a register number other than -1.
                     if (iter.isValidFirmwareVersion() && iter.isInValidMenu() && iter.isValidControlMode(controlmode) && iter.getParamRegNum() != -1)

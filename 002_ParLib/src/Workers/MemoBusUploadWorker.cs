@@ -95,16 +95,13 @@ namespace ParLib.Workers
         {
             this.Timeout = timeout;
             Source = source;
+            this.LoggedErrors = new List<ErrorString>();
             WorkerReportsProgress = true;
             WorkerSupportsCancellation = true;
             DoWork += MemoBusUpload_DoWork;
         }
 
 
-        /// <summary>
-        /// Only this constructor creates LoggedErrors, so a worker built from a source path has a
-        /// null LoggedErrors.
-        /// </summary>
         public MemoBusUploadWorker(List<ParItem> items, long timeout)
         {
             this.Timeout = timeout;
@@ -513,7 +510,7 @@ namespace ParLib.Workers
             // it can be shown; if that read fails or times out, the generic message is used.
             if (errorResponseCode == 33) //we attempted to set a value that was greater than the maximum register value... get the max value of the register, and let the user know about it...
             {
-                ReadMaxParam msg = new ReadMaxParam(regNum, false);
+                ReadMaxParam msg = new ReadMaxParam(regNum, true);
                 MemoBusDownloadWorker maxWorker = new MemoBusDownloadWorker(535);
                 try
                 {

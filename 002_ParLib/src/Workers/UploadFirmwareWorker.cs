@@ -306,6 +306,11 @@ namespace ParLib.Workers
             }
             // The shorter timeout is restored afterwards, even after cancellation or a failure.
             COMPort.ReadTimeout = 135;
+            // A drive that stopped answering ends the loop before COMPLETE: that is an error.
+            if (state != UploadState.COMPLETE && !e.Cancel)
+            {
+                throw new TimeoutException("No response from the drive");
+            }
         }
     }
 }

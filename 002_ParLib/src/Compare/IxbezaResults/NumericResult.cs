@@ -28,8 +28,8 @@ namespace ParLib.Compare.IxbezaResults
         }
 
         /// <summary>
-        /// Called by the base constructor after the OnChanged calls made while the sides were set,
-        /// so those calls compared with the units still at their defaults.
+        /// Called by the base constructor after both sides are set; the base then runs OnChanged
+        /// again with these units.
         /// </summary>
         public override void Initialize(UnitSelection leftUnits, UnitSelection rightUnits)
         {

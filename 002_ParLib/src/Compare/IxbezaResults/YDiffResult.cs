@@ -4,7 +4,7 @@ namespace ParLib.Compare.IxbezaResults
 {
     /// <summary>
     /// Base for the Ixbeza results; the four argument constructor stores the units after both
-    /// sides are set.
+    /// sides are set, then computes the flags again with them.
     /// </summary>
     public abstract class YDiffResult : CompareParameters
     {
@@ -16,6 +16,7 @@ namespace ParLib.Compare.IxbezaResults
             : this(left, right)
         {
             Initialize(leftUnits, rightUnits);
+            OnChanged(Left, Right);
         }
     }
 }

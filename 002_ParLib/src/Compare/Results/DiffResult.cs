@@ -3,7 +3,8 @@ using ParLib.Items;
 namespace ParLib.Compare.Results
 {
     /// <summary>
-    /// Base for the other results; units are stored through Initialize after both sides are set.
+    /// Base for the other results; units are stored through Initialize after both sides are set,
+    /// then the flags are computed again with them.
     /// </summary>
     public abstract class DiffResult : CompareParameters
     {
@@ -15,6 +16,7 @@ namespace ParLib.Compare.Results
             : base(left, right)
         {
             this.Initialize(leftUnits, rightUnits);
+            OnChanged(Left, Right);
         }
     }
 }

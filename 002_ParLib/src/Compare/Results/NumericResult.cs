@@ -115,8 +115,8 @@ namespace ParLib.Compare.Results
                 IsNameDifferent = !left.Name.Trim().Equals(right.Name.Trim(), StringComparison.OrdinalIgnoreCase);
             }
 
-            // Convert this Value to the opposite units Value of the compared value
-            double convertedLeftValue = right.Convert(left.Value, LeftUnits);
+            // Each value is converted with its own item's format for its side's units
+            double convertedLeftValue = left.Convert(left.Value, LeftUnits);
             double convertedRightValue = right.Convert(right.Value, RightUnits);
             // The limit for each side is taken from the metric or English range that matches that
             // side's units, then converted with the side's own parameter.

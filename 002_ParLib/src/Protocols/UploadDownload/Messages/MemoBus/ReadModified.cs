@@ -11,7 +11,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus
 		{
 			// The first section asks for 120 items starting at 1, the second for 30 starting at
 			// 121, together covering items 1 to 150.
-			ResponseLength = section == Section.First120 ? 248 : 60;
+			ResponseLength = section == Section.First120 ? 248 : 68;
 			byte[] s = section == Section.First120 ? new byte[] { 0x00, 0x01 } : new byte[] { 0x00, 0x79 };
 			byte[] n = section == Section.First120 ? new byte[] { 0x00, 0x78 } : new byte[] { 0x00, 0x1E };
 
