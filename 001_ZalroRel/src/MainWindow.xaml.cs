@@ -774,6 +774,9 @@ namespace ZalroRel
             {
                 OpenedParFiles.Add(par);
                 AddToOpenedParFileList(OpenedParFiles.Last());
+                // An edit enables Save and Ctrl+S; the flags cleared by ParFile.Save do not.
+                foreach (var item in par.Parameters)
+                    item.PropertyChanged += (s, a) => { if (a.PropertyName == "IsModified" && item.IsModified) IsQuickSaveEnabled = true; };
             }
 
             var control = new UserControl { Content = vm };
@@ -975,7 +978,7 @@ namespace ZalroRel
                     var saveParFileDialog = DialogFactory.createParSaveFileDialog();
                     if (saveParFileDialog.ShowDialog() == true)
                     {
-                        var saver = new SaveWorker(view.ParFile.Drive, view.ParFile.Items, saveParFileDialog.FileName, versionString, view.ParFile.OriginalZalroRelVersion, view.ParFile.TimeCreated);
+                        var saver = new SaveWorker(view.ParFile.Drive, view.ParFile.Items, saveParFileDialog.FileName, versionString, view.ParFile.OriginalZalroRelVersion, view.ParFile.TimeCreated, view.ParFile.DBVersionHash, view.ParFile.DBVersionNumber);
                         saver.RunWorkerAsync();
 
                         if (openAfterSave)
@@ -1096,6 +1099,7 @@ namespace ZalroRel
             {
                 // The third argument marks this as a file reopened right after saving.
                 var par = new ParFile(saver.Destination, PostParFileOpenHooks, true);
+                par.Closing += this.ParFile_Closing;
                 par.Opened += this.ParFile_Opened;
                 par.Open();
             }
@@ -1342,9 +1346,8 @@ namespace ZalroRel
         {
             try
             {
-                // Same rule as UploadParFile, but the drive type is compared by Name rather than
-                // by runtime type.
-                if (SelectedDrive.Drive.Name != par.Drive.Name
+                // Same rule as UploadParFile: the drive type is compared by runtime type.
+                if (SelectedDrive.Drive.GetType() != par.Drive.GetType()
                     || (SelectedDrive.Drive.IsIxbeza && !par.Drive.IsIxbeza
                     || SelectedDrive.Drive.IsIxbeza && par.Drive.IsIxbeza && SelectedDrive.Drive.Version[0] != par.Drive.Version[0]))
                 {
@@ -2164,11 +2167,15 @@ namespace ZalroRel
             }
         }
 
+        // Print also serves comparison tabs.
+        public bool IsPrintEnabled => IsSaveAsEnabled || this.SelectedTab?.Content is ParFileComparison;
+
         public void IsComparisonAllowed()
         {
             this.NotifyPropertyChanged("AllowCompareToTabButton");
             this.NotifyPropertyChanged("AllowCompareToFileButton");
             this.NotifyPropertyChanged("IsSaveAsEnabled");
+            this.NotifyPropertyChanged("IsPrintEnabled");
             this.NotifyPropertyChanged("AllowCompareWithDriveButton");
             this.NotifyPropertyChanged("AllowUploadCurrent");
         }
@@ -2224,6 +2231,7 @@ namespace ZalroRel
             set
             {
                 menuBrush = value;
+                NotifyPropertyChanged("MenuBrush");
             }
         }
 
@@ -2242,7 +2250,12 @@ namespace ZalroRel
             }
         }
 
-        public Visibility AllowUploadVisibility { get; set; }
+        private Visibility _AllowUploadVisibility;
+        public Visibility AllowUploadVisibility
+        {
+            get { return _AllowUploadVisibility; }
+            set { _AllowUploadVisibility = value; NotifyPropertyChanged("AllowUploadVisibility"); }
+        }
 
         public bool AllowHPV1000StandardMenu { get; set; }
 

@@ -13,5 +13,13 @@ namespace ZalroRel.Dialogs
             ParameterName = parameterName;
             ErrorMessage = errorMessage;
         }
+
+        /// <summary>
+        /// The text shown in the classic upload log and copied from it.
+        /// </summary>
+        public override string ToString()
+        {
+            return "\"" + ParameterName + "\" " + ErrorMessage;
+        }
     }
 }

@@ -57,9 +57,9 @@ namespace ZalroRel.Dialogs
 
         private void Upload_WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (this.IsWindowCancel)
+            if (!this.IsWindowCancel)
             {
-                // the close event originated from clicking either the Cancel button or the Close ("X") button
+                // The window is still open; closing it with "X" leaves DialogResult unset.
                 if (e.Cancelled || e.Error != null) // the user successfully cancelled,(by clicking Cancel on this window) or the error property is not null
                 {
                     // Setting DialogResult closes a window that was opened with ShowDialog.
@@ -79,11 +79,11 @@ namespace ZalroRel.Dialogs
                         System.Windows.MessageBox.Show(e.Error.Message, "IO error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
-            }
-            else
-            {
-                // A completion without a window cancel ends the dialog with a true result.
-                this.DialogResult = true;
+                else
+                {
+                    // Only a completed comparison ends the dialog with a true result.
+                    this.DialogResult = true;
+                }
             }
 
             _stopWatch.Stop();

@@ -84,8 +84,8 @@ namespace ZalroRel.Exporters
                     "<td></td>" +
                     "<td></td>" +
                     "<td>" + writeDefault + "</td>" +
-                    "<td></td>"
-                    );
+                    "<td></td>" +
+                    "</tr>");
 
                 return;
             }
@@ -100,7 +100,7 @@ namespace ZalroRel.Exporters
                     writeDefault = "<td>" + (lc.DefaultValue != null ? lc.DefaultValue : "No Function") + "</td>";
                 }
                 OutputStream.Write("<tr>" +
-                    "<td>" + lc.Name.Trim() + "<td>" +
+                    "<td>" + lc.Name.Trim() + "</td><td>" +
                     (lc.SelectedItem?.Name ?? "No Function") + "</td>" +
                     writeDefault + "</tr>");
             }
@@ -139,11 +139,11 @@ namespace ZalroRel.Exporters
             mb.PopulateMenu(par.Parx);
             OutputStream.Write("<code>");
             OutputStream.Write("<h1 align=\"center\">{0}</h1>", "Parameter listing");
-            OutputStream.Write("<p>" + $"Firmware version: {par.Drive}");
+            OutputStream.Write("<p>" + $"Firmware version: {par.Drive}</p>");
             OutputStream.Write("<p>Filename: {0}</p>", this.FilePath);
             // The "s" format gives a sortable timestamp, for example 2020-01-31T14:05:09.
             OutputStream.Write("<p>Printed on: {0}</p>", DateTime.Now.ToString("s"));
-            OutputStream.Write("<p><br>");
+            OutputStream.Write("<p><br></p>");
             OutputStream.Write("<p>Header Notes:</p>");
             OutputStream.Write("<p>This PAR file does not have a header.</p>");
             OutputStream.Write("<hr>");
@@ -174,14 +174,13 @@ namespace ZalroRel.Exporters
                         OutputStream.Write("<tr><th>" +
                         "<br>" +
                         $"<h0><b><font size+4>{child.Name}</font></b></h0>" +
-                        "<br>");
+                        "<br></th></tr>");
                         writeTableHeadding(menu, par);
                         foreach (TreeNodeViewModel item in child.Children)
                         {
                             // The first character of the menu name is passed as the menu letter.
                             this.Write(item, menu.Name[0], par.Drive.IsIxbeza);
                         }
-                        OutputStream.WriteLine("</div>");
                     }
                 }
                 this.OutputStream.WriteLine("");
@@ -200,7 +199,7 @@ namespace ZalroRel.Exporters
                 this.OutputStream.Write("<tr><th>Name</th><th>Value</th><th>Unit</th><th>Minimum</th><th>Default</th><th>Maximuim</th></tr>");
                 return;
             }
-            this.OutputStream.Write("<tr><th>Name</th><th>Value</th><th>Unit</th><th>Minimum</th><th>Maximuim</th>");
+            this.OutputStream.Write("<tr><th>Name</th><th>Value</th><th>Unit</th><th>Minimum</th><th>Maximuim</th></tr>");
         }
     }
 }

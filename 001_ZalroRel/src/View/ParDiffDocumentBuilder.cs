@@ -62,6 +62,7 @@ namespace ZalroRel.View
             t.BorderBrush = Brushes.Black;
             t.BorderThickness = new Thickness(1, 1, 1, 1);
             t.Margin = new Thickness(0, 0, 0, 0);
+            Document.Blocks.Add(t);
 
             LineNum = 0;
         }
@@ -88,10 +89,6 @@ namespace ZalroRel.View
             diffGroup.Rows.Add(BuildComparison(diff, t));
             
             t.RowGroups.Add(diffGroup);
-
-            // The same table instance is added on every call. Appends after the first add it to
-            // Document.Blocks again, while the table already belongs to the document.
-            Document.Blocks.Add(t);
 
             // Every appended result counts, differing or not. DifferenceCount counts only those
             // with HasDifferences.
@@ -167,8 +164,6 @@ namespace ZalroRel.View
             diffGroup.Rows.Add(BuildComparison(diff, t));
 
             t.RowGroups.Add(diffGroup);
-
-            Document.Blocks.Add(t);
 
             DifferenceCount++;
             ResultCount++;

@@ -101,8 +101,7 @@ namespace ZalroRel.View
 
         public static FlowDocument BuildDocument(ParFile par)
         {
-            // The parameters are copied to an array because BuildTable takes a params array. A
-            // file with no parameters throws inside BuildTable.
+            // The parameters are copied to an array because BuildTable takes a params array.
             ParItem[] parameters = par.Parameters.ToArray();
             FlowDocument document = new FlowDocument();
 
@@ -297,7 +296,7 @@ namespace ZalroRel.View
             TableRowGroup group = new TableRowGroup();
 
             // Construct table head for menu 1 parameters
-            if (items[0].Menu == 1)
+            if (items.Length > 0 && items[0].Menu == 1)
             {
                 TableRow headRow = new TableRow();
                 headRow.Cells.Add(new TableCell(new Paragraph(new Run("Name"))));

@@ -8,10 +8,10 @@ namespace ZalroRel.ViewModels.Items
     public class LogicFuncItem : ParItem
     {
         /// <summary>
-        /// Splits a name into a leading menu code, one letter and any digits, and the rest. For
-        /// "A12 RUN" the menu is "A12" and the name " RUN".
+        /// Splits a name into a leading menu code, one letter and one or more digits, and the
+        /// rest. For "A12 RUN" the menu is "A12" and the name " RUN"; "NO FUNCTION" has no code.
         /// </summary>
-        public static readonly string MENU_REGEX_PATTERN = "^(?<menu>[a-zA-Z]{1}\\d*)(?<name>.*)$";
+        public static readonly string MENU_REGEX_PATTERN = "^(?<menu>[a-zA-Z]{1}\\d+)?(?<name>.*)$";
         public static readonly Regex MENU_REGEX = new Regex(MENU_REGEX_PATTERN);
 
         private Brush _ValueLabelForeground;
@@ -67,8 +67,7 @@ namespace ZalroRel.ViewModels.Items
                 if (value != null)
                 {
                     var menuData = MENU_REGEX.Match(value.Name);
-                    // If the name does not start with a letter the match fails, the group is empty
-                    // and the name becomes "".
+                    // A name without a menu code is kept whole.
                     Name = TrimWhitespaceAndNulls(menuData.Groups["name"].Value);
                     Value = value.Value;
                 }

@@ -226,9 +226,8 @@ namespace ZalroRel.ViewModels.Items
         public bool IsEnabled
         {
             get { return _IsEnabled; }
-            // Setting either true or false applies the disabled palette; enabling again needs a
-            // later SetColorPalette call to restore other colours.
-            set { _IsEnabled = value; NotifyPropertyChanged(nameof(IsEnabled)); SetColorPalette(PALETTE_DISABLED); }
+            // Disabling applies the disabled palette; enabling restores the default one.
+            set { _IsEnabled = value; NotifyPropertyChanged(nameof(IsEnabled)); SetColorPalette(value ? PALETTE_DEFAULT : PALETTE_DISABLED); }
         }
 
         private System.Windows.Visibility _Visibility;
