@@ -202,10 +202,20 @@ namespace ParLib.Tests
             ParxFile file = OpenParx(Data("m1000_min.parx"));
             file.Items.Add(new M1000ListParItem { Name = "Control Method", StandardName = "A1-02", MenuNo = 3, Value = 9 });
             var shown = new StringWriter();
+            TextWriter error = Console.Error;
             Console.SetError(shown);
+            System.Windows.MessageBox.Answer = System.Windows.MessageBoxResult.Yes; // to "Continue with upload?"
 
             var (type, version) = Detect();
-            Run(new MemoBusUploadWorker(file.Items, 2000) { Drive = new M1000 { Version = version } });
+            try
+            {
+                Run(new MemoBusUploadWorker(file.Items, 2000) { Drive = new M1000 { Version = version } });
+            }
+            finally
+            {
+                System.Windows.MessageBox.Answer = System.Windows.MessageBoxResult.None;
+                Console.SetError(error);
+            }
 
             Assert.Contains("the max value is 7", shown.ToString());
             Assert.Equal(3, drive.Registers[1102].Value);
