@@ -546,8 +546,8 @@ namespace ParLib.Workers
             }
         }
 
-        // The iterator whose current parameter has been tested; a new or reset iterator stands on
-        // its first parameter, which is tested before stepping on.
+        // The iterator whose current parameter has been tested; an iterator not scrolled yet stands
+        // on its first parameter, which is tested before stepping on.
         private ParamIterator testedIter;
 
         private bool ScrollToValidParam(ParamIterator iter)
