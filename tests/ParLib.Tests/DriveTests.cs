@@ -130,6 +130,9 @@ namespace ParLib.Tests
             // The first parameter of the drive's table and of the standard menu.
             Assert.Contains(downloader.Parameters, p => p.StandardName == "o1-25");
             Assert.Contains(downloader.Parameters, p => p.Name == "b1-01");
+            // The app's menu tree places A0 and C0 items by submenu number; a group outside A1-A5
+            // and C1-C5 gives -1 and the export and print throw.
+            Assert.DoesNotContain(downloader.Parameters, p => (p.MenuNo == 1 || p.MenuNo == 2) && p.SubMenuNo < 0);
         }
 
         [Fact]
