@@ -28,14 +28,14 @@ namespace ZalroRel.ViewModels.Items
             set { _ValueLabelFontWeight = value; NotifyPropertyChanged(nameof(ValueLabelFontWeight)); }
         }
 
-        private System.Windows.Media.Brush _ValueForeground;
+        private System.Windows.Media.Brush _ValueForeground = System.Windows.SystemColors.WindowTextBrush;
         public System.Windows.Media.Brush ValueForeground
         {
             get { return _ValueForeground; }
             set { _ValueForeground = value; NotifyPropertyChanged(nameof(ValueForeground)); }
         }
 
-        private System.Windows.Media.Brush _ValueBackground;
+        private System.Windows.Media.Brush _ValueBackground = System.Windows.SystemColors.WindowBrush;
         public System.Windows.Media.Brush ValueBackground
         {
             get { return _ValueBackground; }

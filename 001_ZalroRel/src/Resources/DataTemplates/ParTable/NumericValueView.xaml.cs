@@ -29,7 +29,7 @@ namespace ZalroRel.Resources.DataTemplates.ParTable
         private void ValidateText(object sender, TextCompositionEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            if (textBox != null)
+            if (textBox != null && !textBox.IsReadOnly)
             {
                 Regex nonNumericRegex = new Regex("[^0-9]+");
 
@@ -84,7 +84,7 @@ namespace ZalroRel.Resources.DataTemplates.ParTable
                 EnterPressed = true;
 
                 TextBox textBox = sender as TextBox;
-                if (textBox != null)
+                if (textBox != null && !textBox.IsReadOnly)
                 {
                     textBox.Text = textBox.Text + (char) '\u001A';
                 }
