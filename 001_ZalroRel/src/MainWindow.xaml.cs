@@ -726,7 +726,15 @@ namespace ZalroRel
                 switch (result)
                 {
                     case MessageBoxResult.Yes:
-                        file.Save();
+                        // A .par is saved as quick save saves it, through Save As on the file's
+                        // own tab, so it stays as it was; cancelling that prompt keeps it open.
+                        if (Path.GetExtension(file.Path).ToLower() == ".par")
+                        {
+                            Tabs.SelectedItem = Tabs.Items.OfType<ClosableTab>().FirstOrDefault(t => ((t.Content as UserControl)?.Content as ParFileViewModel)?.ParFile == file);
+                            Cancel = PreventWindowFromClosing = !PromptUserToSave();
+                        }
+                        else
+                            file.Save();
                         break;
                     case MessageBoxResult.No:
                         file.noSave = true;
