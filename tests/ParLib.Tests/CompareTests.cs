@@ -1,5 +1,6 @@
 using ParLib;
 using ParLib.Compare.Results;
+using ParLib.Drives;
 using ParLib.Items;
 using ParLib.Workers;
 using Xunit;
@@ -39,12 +40,56 @@ namespace ParLib.Tests
             Assert.True(result.HasDifferences);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ListPositionsThatDifferAreADifference(bool fewer)
+        {
+            ParxFile left = OpenParx(Data("hpv600_min.parx"));
+            ParxFile right = OpenParx(Data("hpv600_min.parx"));
+            var positions = right.Items.OfType<ListParItem>().Single().Positions;
+            if (fewer)
+                positions.RemoveAt(1);
+            else
+                positions[1].Value = 7;
+
+            var results = RunCompare(new CompareWorker(WithNoFunction(left), WithNoFunction(right))).OfType<ListResult>();
+
+            Assert.All(results, list => Assert.True(list.ArePositionsDifferent && list.HasDifferences));
+        }
+
         [Fact]
-        public void LogicInputMissingOnTheOtherDriveIsReported()
+        public void LogicConfigSelectionDifferenceMakesTheFilesDiffer()
+        {
+            ParxFile left = WithNoFunction(OpenLegacy(Data("quattro_min.par")));
+            ParxFile right = WithNoFunction(OpenLegacy(Data("quattro_min.par")));
+            right.Items.OfType<LogicConfParItem>().Single().Value = 0; // NO FUNCTION
+
+            var worker = new CompareWorker(left, right);
+            RunCompare(worker);
+
+            Assert.True(worker.AreDifferences);
+        }
+
+        [Fact]
+        public void DriveWithoutLogicInputsComparesWithA900S2()
+        {
+            ParUtilities.LoadAliasMap();
+            var worker = new CompareWorker(WithNoFunction(OpenParx(Data("hpv600_min.parx"))), OpenLegacy(Data("hpv900s2_min.par")));
+
+            Assert.NotEmpty(RunCompare(worker));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LogicInputMissingOnTheOtherDriveIsReported(bool asHpv900S1)
         {
             ParUtilities.LoadAliasMap();
             ParxFile quattro = WithNoFunction(OpenLegacy(Data("quattro_min.par")));
             ParxFile hpv900s2 = OpenLegacy(Data("hpv900s2_min.par"));
+            if (asHpv900S1)
+                quattro.Drive = ParItemFactory.ParseDrive("A295");
 
             var results = RunCompare(new CompareWorker(quattro, hpv900s2));
 

@@ -544,6 +544,10 @@ namespace ParLib.Workers
                         RightSelectedItem = rightLogicFunc_,
                         LeftSelectedItem = leftLogicFunc_
                     };
+					if (result.HasDifferences)
+					{
+						this.AreDifferences = true;
+					}
 				}
 
 				IncrementProgress(result);
@@ -561,7 +565,7 @@ namespace ParLib.Workers
 
             // Whichever side is the Quattro or 900S1 drive supplies the logic function and config
             // lists. The other side supplies list items whose names contain "Log" and "In". If
-            // neither side is one of those drives, the lists stay null and the loop below throws.
+            // neither side is one of those drives, there are no logic inputs to compare.
             if (leftFile.Drive is Quattro || LeftFile.Drive is Hpv900S1)
             {
                 leftLogicFunc = leftFile.Items.Where(u => u is LogicFuncParItem).ToList();
@@ -587,6 +591,10 @@ namespace ParLib.Workers
                 leftNullLogic = leftLogicFunc.Where(u => u.Name.Contains("NO FUNCTION")).ToList()[0];
 
                 Steps += leftLogicConf.Count;
+            }
+            else
+            {
+                return;
             }
 
             foreach (LogicConfParItem leftLogicItem in leftLogicConf)
@@ -627,7 +635,7 @@ namespace ParLib.Workers
                 DiffResult result;
                 if (rightLogicItem == null)
                 {
-                    if (leftFile.Drive is Quattro)
+                    if (leftFile.Drive is Quattro || leftFile.Drive is Hpv900S1)
                     {
                         result = new DoesNotExistResult(leftLogicItem, rightLogicItem);
                     }
@@ -641,7 +649,7 @@ namespace ParLib.Workers
                 {
                     //this is a mis-matched LogicConf to a list item, so bad practice to do it this I know
                     //but time constraints 0'rule I am just rolling with it
-                    if (leftFile.Drive is Quattro)
+                    if (leftFile.Drive is Quattro || leftFile.Drive is Hpv900S1)
                     {
                         result = Diff(leftLogicItem, rightLogicItem);
                     }

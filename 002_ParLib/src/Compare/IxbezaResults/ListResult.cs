@@ -16,10 +16,6 @@ namespace ParLib.Compare.IxbezaResults
 
         public bool IsDefaultValueDifferent { get; set; }
 
-        /// <summary>
-        /// Reset does not clear IsDefaultValueDifferent or ArePositionsDifferent; OnChanged sets
-        /// both again whenever both items are M1000 list items.
-        /// </summary>
         public ListResult(M1000ListParItem left, M1000ListParItem right) : base(left, right)
         {
         }
@@ -29,6 +25,8 @@ namespace ParLib.Compare.IxbezaResults
             base.Reset();
             IsNameDifferent = false;
             IsValueDifferent = false;
+            IsDefaultValueDifferent = false;
+            ArePositionsDifferent = false;
         }
 
         protected override void OnChanged(ParItem leftItem, ParItem rightItem)

@@ -45,6 +45,7 @@ namespace ParLib.Compare.IxbezaResults
             IsUnitStringDifferent = false;
             IsMinimumDifferent = false;
             IsMaximumDifferent = false;
+            IsDefaultDifferent = false;
         }
 
         // What to do when left or right change

@@ -69,11 +69,10 @@ namespace ParLib.Compare.Results
         /// </summary>
         public override void Reset()
         {
-            // ArePositionsDifferent is not cleared here; it is only rewritten by the next position
-            // comparison.
             base.Reset();
             IsNameDifferent = false;
             IsValueDifferent = false;
+            ArePositionsDifferent = false;
         }
 
         /// <summary>
@@ -129,11 +128,11 @@ namespace ParLib.Compare.Results
         /// <param name="rightItems">List of right positions </param>
         private void ComparePositionStrings(List<ListParItem.Position> leftItems, List<ListParItem.Position> rightItems)
         {
-            // A count mismatch marks the positions different but leaves HasDifferences untouched,
-            // unlike a missing name further down.
+            // A count mismatch marks the positions different, as a missing name further down does.
             if (leftItems.Count != rightItems.Count)
             {
                 ArePositionsDifferent = true;
+                HasDifferences = true;
                 return;
             }
 
@@ -171,11 +170,11 @@ namespace ParLib.Compare.Results
         /// <param name="rightItems">List of right positions </param>
         private void ComparePositions(List<ListParItem.Position> leftItems, List<ListParItem.Position> rightItems)
         {
-            // Same order-free matching as the string version, so {1, 2, 3} equals {3, 1, 2}; here
-            // neither a count mismatch nor a missing value sets HasDifferences.
+            // Same order-free matching as the string version, so {1, 2, 3} equals {3, 1, 2}.
             if (leftItems.Count != rightItems.Count)
             {
                 ArePositionsDifferent = true;
+                HasDifferences = true;
                 return;
             }
 
@@ -200,6 +199,7 @@ namespace ParLib.Compare.Results
                 if (!foundIt)
                 {
                     ArePositionsDifferent = true;
+                    HasDifferences = true;
                     return;
                 }
             }

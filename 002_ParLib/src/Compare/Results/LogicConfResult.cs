@@ -46,9 +46,9 @@ namespace ParLib.Compare.Results
             set
             {
                 _LeftSelectedItem = value;
-                // The check compares only when both sides are set, so the first of two assignments
-                // changes nothing.
-                CheckSelectedItem();
+                // Every flag is computed again, so a difference seen with the old selection does
+                // not stay.
+                OnChanged(Left, Right);
             }
         }
 
@@ -65,7 +65,7 @@ namespace ParLib.Compare.Results
             set
             {
                 _RightSelectedItem = value;
-                CheckSelectedItem();
+                OnChanged(Left, Right);
             }
         }
 
@@ -94,8 +94,7 @@ namespace ParLib.Compare.Results
         /// </summary>
         public void CheckSelectedItem()
         {
-            // While either side is null, IsSelectedItemDifferent keeps its last value and is not
-            // cleared.
+            // While either side is null, IsSelectedItemDifferent stays as Reset left it.
             if (LeftSelectedItem != null && RightSelectedItem != null)
             {
                 // Selections are matched by name without regard to case; a selected item with a
@@ -103,8 +102,6 @@ namespace ParLib.Compare.Results
                 IsSelectedItemDifferent = !LeftSelectedItem.Name.Equals(RightSelectedItem.Name, StringComparison.OrdinalIgnoreCase);
                 if (IsSelectedItemDifferent)
                 {
-                    // This sets HasDifferences but never clears it, so a later matching pair does
-                    // not undo an earlier difference.
                     HasDifferences = true;
                 }
             }
