@@ -215,9 +215,9 @@ namespace ParLib
     
             MakeAliasFileIfNotExists();
 
-            // The map is read from the embedded resource; the user's file is only created here,
-            // not read.
-            using (var parStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbededAliasMapFile))
+            // The map is read from the user's file, made from the embedded resource when missing;
+            // the file is read whole and closed, so the recovery below can delete it.
+            using (var parStream = new MemoryStream(File.ReadAllBytes(aliasMapFile)))
             using (var sr = new StreamReader(parStream))
             {
                 var ser = new JsonSerializer();
@@ -228,7 +228,8 @@ namespace ParLib
                     int pos;
                     for (pos = 0; pos < li.Count; pos++)
                     {
-                        foreach (var x in li[pos])
+                        // SaveAliasMap writes null for an id no name holds.
+                        foreach (var x in li[pos] ?? new List<string>())
                         {
                             // Each inner list is one alias group, and its index becomes the group
                             // id shared by every name in it.
@@ -245,9 +246,8 @@ namespace ParLib
                     //file is break
                     File.Delete(aliasMapFile);
                     MakeAliasFileIfNotExists();
-                    // Recovery deletes the user file and reloads, but the reload reads the same
-                    // embedded resource, so a resource that keeps failing to parse would recurse
-                    // without end.
+                    // Recovery deletes the user file and reloads from a fresh copy of the embedded
+                    // resource, so a resource that keeps failing to parse would recurse without end.
                     LoadAliasMap();
                 }
             }

@@ -1,6 +1,7 @@
 // Stand-in for an HPV or Quattro drive in programming mode: the firmware loader's serial side.
 // Commands 'C'+letter(+sector)+checksum are answered 'S'+letter+status+error+checksum; the version
-// as "Sv" + the 12-byte identity; Intel HEX lines are kept and echoed verbatim.
+// as "Sv" + the 12-byte identity; Intel HEX lines are kept and echoed verbatim (unless a test
+// sets EchoOf).
 namespace FakeDrive;
 
 public partial class FakeDrive
@@ -13,6 +14,8 @@ public partial class FakeDrive
     public IReadOnlyList<int> ErasedSectors { get { lock (sync) return erasedSectors.ToList(); } }
     public int Burns { get; private set; }
     public bool Completed { get; private set; }
+    /// <summary>What is echoed for a HEX line: the line itself, unless a test sets otherwise.</summary>
+    public Func<string, string> EchoOf { get; set; } = line => line;
 
     private byte[] AnswerFirmware(byte[] chunk)
     {
@@ -23,9 +26,9 @@ public partial class FakeDrive
                 int end = i;
                 while (end < chunk.Length && chunk[end] != '\r' && chunk[end] != '\n')
                     end++;
-                byte[] line = chunk[i..end];
-                hexLines.Add(System.Text.Encoding.ASCII.GetString(line));
-                return line;
+                string line = System.Text.Encoding.ASCII.GetString(chunk[i..end]);
+                hexLines.Add(line);
+                return System.Text.Encoding.ASCII.GetBytes(EchoOf(line));
             }
             if (chunk[i] != (byte)'C' || i + 2 >= chunk.Length)
                 continue;

@@ -28,6 +28,8 @@ public partial class FakeDrive
     public IReadOnlyDictionary<int, Register> Registers => registerByNumber;
     /// <summary>How many times the PC wrote to ROM (MemoBus "enter").</summary>
     public int RomWrites { get; private set; }
+    /// <summary>Set by a test: the modified-list request gets an exception reply.</summary>
+    public bool RefuseModifiedList { get; set; }
 
     private void LoadRegisters(string file)
     {
@@ -107,6 +109,8 @@ public partial class FakeDrive
             }
             case 0x63:
             {
+                if (RefuseModifiedList)
+                    return Exception(function, 1);
                 // Modified list: registers whose value differs from their default, entries
                 // start..start+count-1 (1-based), as big-endian register numbers.
                 int count = f.Length >= 10 ? f[6] << 8 | f[7] : 0;

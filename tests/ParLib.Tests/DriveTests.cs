@@ -136,6 +136,28 @@ namespace ParLib.Tests
         }
 
         [Fact]
+        public void DownloadWithoutModifiedListReadsEachDefault()
+        {
+            Start("m1000", "m1000.regs");
+            drive.RefuseModifiedList = true;
+
+            var downloader = DownloadM1000();
+
+            Assert.Equal(1000, downloader.Parameters.OfType<M1000NumericParItem>().Single(p => p.StandardName == "C5-01").DefaultValue);
+        }
+
+        [Fact]
+        public void ReopenedPortStillReceives()
+        {
+            Start("m1000", "m1000.regs");
+            Detect();
+            COMPort.Close();
+            COMPort.Open();
+
+            Assert.True(MemoBusDownloadWorker.GetModifiedList(out List<int> modified));
+        }
+
+        [Fact]
         public void ReadsAModifiedListOfMoreThan120Registers()
         {
             string regs = Path.GetTempFileName();
@@ -194,8 +216,12 @@ namespace ParLib.Tests
             var (type, version) = Detect();
             var uploader = new MemoBusUploadWorker(path, 2000) { Drive = new M1000 { Version = version } };
             Run(uploader);
+            // With no drive set, the file's drive is used.
+            var withFilesDrive = new MemoBusUploadWorker(path, 2000);
+            Run(withFilesDrive);
 
             Assert.Single(uploader.LoggedErrors);
+            Assert.Single(withFilesDrive.LoggedErrors);
         }
 
         [Fact]
@@ -255,6 +281,25 @@ namespace ParLib.Tests
         }
 
         [Fact]
+        public void CancelledLegacyUploadStopsBeforeSavingToFlash()
+        {
+            Start("hpv900s2", "hpv900s2_min.par");
+            ParxFile file = OpenLegacy(Data("hpv900s2_min.par"));
+            Assert.Equal(EDriveType.HPV900S2, Detect().type);
+            var uploader = new UploadWorker(file.Items, 2000);
+            var done = new ManualResetEventSlim();
+            RunWorkerCompletedEventArgs result = null;
+            uploader.RunWorkerCompleted += (s, e) => { result = e; done.Set(); };
+
+            uploader.RunWorkerAsync();
+            uploader.CancelAsync(); // as the progress dialog's close does
+
+            Assert.True(done.Wait(60000));
+            Assert.True(result.Cancelled);
+            Assert.Equal(0, drive.FlashSaves);
+        }
+
+        [Fact]
         public void UploadsFirmwareToProgrammingModeDrive()
         {
             Start("hpv-prog", "hpv900s2_min.par");
@@ -264,6 +309,19 @@ namespace ParLib.Tests
 
             Assert.Equal(File.ReadAllLines(Data("firmware_min.hex")), drive.HexLines);
             Assert.True(drive.Completed);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FirmwareUploadStopsOnAWrongEcho(bool truncated)
+        {
+            Start("hpv-prog", "hpv900s2_min.par");
+            drive.EchoOf = line => truncated ? line.Substring(0, line.Length - 1) : line.Substring(0, line.Length - 2) + "00";
+            Assert.Equal(EDriveType.HPV_IN_PROGRAMMING_MODE, Detect().type);
+
+            Assert.Throws<TimeoutException>(() => Run(new UploadFirmwareWorker(new Hpv900S2(), Data("firmware_min.hex"), 2000, true)));
+            Assert.Equal(0, drive.Burns);
         }
 
         [Fact]

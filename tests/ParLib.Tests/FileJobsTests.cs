@@ -8,6 +8,9 @@ using ParLib.Items;
 using ParLib.Workers;
 using Xunit;
 
+// The alias map is one file and one map for the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ParLib.Tests
 {
     public class FileJobsTests
@@ -57,6 +60,8 @@ namespace ParLib.Tests
             File.WriteAllBytes(path, File.ReadAllBytes(Data("hpv600_min.par")).Take(40).ToArray());
 
             Assert.Throws<InvalidDataException>(() => OpenLegacy(path));
+            // A record whose body is shorter than its type's is no item.
+            Assert.Null(ParItemFactory.Build(null, new byte[] { 1, 0, 0, NumericParItem.TYPEID, 0, 0 }, 0));
         }
 
         [Fact]
@@ -92,6 +97,18 @@ namespace ParLib.Tests
             Assert.Equal(legacy.Items.Select(i => (i.Name, i.Value)), again.Items.Select(i => (i.Name, i.Value)));
             Assert.Equal("abc", again._DatabaseHash);
             Assert.Equal("7", again._DatabaseVersion);
+        }
+
+        [Fact]
+        public void AddedAliasIsKnownAfterSavingAndLoading()
+        {
+            ParUtilities.LoadAliasMap();
+            ParUtilities.AddAlias(new NumericParItem { Name = "Spare Speed Alias" });
+            ParUtilities.SaveAliasMap();
+
+            ParUtilities.LoadAliasMap();
+
+            Assert.True(ParUtilities.IsAlias("Spare Speed Alias"));
         }
 
         internal static List<object> RunCompare(CompareWorker worker)

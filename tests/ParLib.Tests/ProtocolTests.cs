@@ -1,3 +1,5 @@
+using ParLib.Protocols.Firmware;
+using ParLib.Protocols.Firmware.Messages;
 using ParLib.Protocols.UploadDownload;
 using ParLib.Protocols.UploadDownload.Messages;
 using ParLib.Protocols.UploadDownload.Messages.MemoBus;
@@ -39,6 +41,23 @@ namespace ParLib.Tests
             var messages = Parse(new UploadDownload(), bad.Concat(new PcHandshake().Data));
 
             Assert.IsType<PcHandshake>(Assert.Single(messages));
+        }
+
+        [Fact]
+        public void FirmwareCommandsSumToZeroAndParseAsThemselves()
+        {
+            foreach (FirmwareMessage command in new FirmwareMessage[] { new EraseMessage(), new AbortMessage(), new ResetMessage() })
+            {
+                Assert.Equal(0, command.Data.Sum(b => b) % 256);
+                Assert.IsType(command.GetType(), FirmwareMessageFactory.Build(command.Data));
+            }
+        }
+
+        [Fact]
+        public void StandardMenuNameGivesItsRegister()
+        {
+            Assert.True(new IxbezaInterfaceParamIterator("10105_3").getRegisterForName("d1-01", out int register));
+            Assert.Equal(4101, register);
         }
 
         [Fact]

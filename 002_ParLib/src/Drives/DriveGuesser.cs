@@ -272,7 +272,11 @@ namespace ParLib.Drives
             // Reopens at 19200 with the extra settings this legacy link needs before the download
             // probe.
             COMPort.Reinitilize(null, 19200, true, true);
-            COMPort.Open();
+            bool COMPortBusy = false;
+            if (!OpenPort(out COMPortBusy))
+            {
+                return Tuple.Create(false, EDriveType.NONE, "");
+            }
             return getLegacyVersion();
         }
 
@@ -415,23 +419,27 @@ namespace ParLib.Drives
 
         /// <summary>
         /// Reads register 21701 as a big endian value; returns null when the drive replies with an
-        /// error.
+        /// error or not at all.
         /// </summary>
         private int? getIxbezaSubversion()
         {
             ReadValueParam subversionMessage = new ReadValueParam(21701, 1);
             int? version = null;
             MemoBusDownloadWorker worker = new MemoBusDownloadWorker(535);
-            worker.TransmitReceiveSingle(subversionMessage, receivedData =>
+            try
             {
-                byte[] data = new byte[] { receivedData[6], receivedData[7] };
-                if (BitConverter.IsLittleEndian)
-                    Array.Reverse(data);
-                version = BitConverter.ToUInt16(data, 0);
-            },
-            errorData =>
-            {
-            });
+                worker.TransmitReceiveSingle(subversionMessage, receivedData =>
+                {
+                    byte[] data = new byte[] { receivedData[6], receivedData[7] };
+                    if (BitConverter.IsLittleEndian)
+                        Array.Reverse(data);
+                    version = BitConverter.ToUInt16(data, 0);
+                },
+                errorData =>
+                {
+                });
+            }
+            catch (TimeoutException) { }
             return version;
         }
     }

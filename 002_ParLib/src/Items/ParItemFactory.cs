@@ -212,12 +212,10 @@ namespace ParLib.Items {
 
             byte[] data = msg.Data;
 
-            if (data == null || data.Length < 4) {
+            if (data == null || data.Length < 6) {
                 throw new InvalidDataException("Drive string does not exist");
             }
 
-            // Runs before the length-14 check, so a reply of 4 or 5 bytes throws ArgumentException
-            // here instead of InvalidDataException.
             string driveString = Encoding.ASCII.GetString(data, 2, 4);
  
 
@@ -268,8 +266,10 @@ namespace ParLib.Items {
                     return item;
             }
 
-            // Runs even if the type parser returned null for a short body, which throws
-            // NullReferenceException.
+            // A type parser returns null for a short body.
+            if (item == null) {
+                return item;
+            }
             item.MenuNo = buffer[offset];
             item.SubMenuNo = buffer[offset+1];
             item.ItemNo = buffer[offset+2];

@@ -49,11 +49,11 @@ namespace ParLib.Protocols
                     CleanBuffers();
                     // The new port is created closed; Open must be called before Write succeeds.
                     port?.Dispose(); // if the port isn't initialized, skip to the assignment
-                    port = new SerialPort(portName, baudRate, parity, dataBits, stopBits) { DtrEnable = DTREnable, RtsEnable = RTSEnable };
+                    port = new SerialPort(portName, baudRate, parity, dataBits, stopBits) { DtrEnable = DTREnable, RtsEnable = RTSEnable, WriteTimeout = writeTimeout };
                     port.DataReceived += SerialDataReceived;
-                    // The timeouts are only stored here, not applied to the SerialPort, so
-                    // ReadModBus and ReadJaltadex rely on these fields rather than on the port's
-                    // own settings.
+                    // The write timeout also applies to the SerialPort's writes. The read timeout
+                    // is only stored here, so ReadModBus and ReadJaltadex rely on this field rather
+                    // than on the port's own setting.
                     COMPort.readTimeout = readTimeout;
                     COMPort.writeTimeout = writeTimeout;
                     return true;
@@ -189,6 +189,9 @@ namespace ParLib.Protocols
                 {
                     return false;
                 }
+                // Close removes the receive handler, so a reopened port needs it again.
+                port.DataReceived -= SerialDataReceived;
+                port.DataReceived += SerialDataReceived;
                 port.Open();
                 byte[] outBuffer = new byte[2];
                 // Sends two zero bytes right after opening, then waits 150 ms before any request

@@ -130,7 +130,9 @@ namespace ParLib.Workers
 
 			Drive = null;
 
-			// Setup the data received handler, so we know when there's data available
+			// Setup the data received handler, so we know when there's data available; a run that
+			// failed to open the port left it attached
+			Port.DataReceived -= Port_DataReceived;
 			Port.DataReceived += Port_DataReceived;
 
 			if (!Port.IsOpen)

@@ -140,7 +140,11 @@ namespace ParLib.Workers
                         // parameter. units decides itemFactory, and controlmode filters parameters
                         // in ScrollToValidParam.
                         case MemobusDownloadState.MODIFIED:
-                            GetModifiedList(out modifiedregs);
+                            // A list that could not be read is no list: every default is read.
+                            if (!GetModifiedList(out modifiedregs))
+                            {
+                                modifiedregs = null;
+                            }
                             state = MemobusDownloadState.UNIT;
                             continue;
                         case MemobusDownloadState.UNIT:
@@ -310,6 +314,7 @@ namespace ParLib.Workers
             catch (Drives.UnsupportedDriveException ex)
             {
                 MessageBox.Show(ex.Message, caption: "Error Reading from drive", button: MessageBoxButton.OK, icon: MessageBoxImage.Hand);
+                throw;
             }
             catch (System.IO.IOException)
             {

@@ -116,7 +116,8 @@ namespace ParLib.Workers
         
 
         /// <summary>
-        /// Sets Drive as a side effect, because DoWork builds its iterators from Drive.Version.
+        /// Sets Drive from the file when none was set, because DoWork builds its iterators from
+        /// Drive.Version.
         /// </summary>
         public Queue<ParItem> BuildQueue(string source)
         {
@@ -129,7 +130,7 @@ namespace ParLib.Workers
                 // Open_DoWork is called directly, so the file is read on the calling thread and
                 // progress events are not raised through the worker machinery.
                 openLegacy.Open_DoWork(null, null);
-                Drive = openLegacy.ParxFile.Drive;
+                Drive = Drive ?? openLegacy.ParxFile.Drive;
                 foreach (ParItem item in openLegacy.ParxFile.Items)
                 {
                     queue.Enqueue(item);
@@ -139,7 +140,7 @@ namespace ParLib.Workers
             {
                 OpenWorker openX = new OpenWorker(source);
                 openX.Open_DoWork(null, null);
-                Drive = openX.ParxFile.Drive;
+                Drive = Drive ?? openX.ParxFile.Drive;
                 string x = openX.ParxFile._OriginalZalroRelVersion;
                 foreach (ParItem item in openX.ParxFile.Items)
                 {
@@ -156,18 +157,18 @@ namespace ParLib.Workers
         {
             try
             {
-                // Drive must be set before DoWork runs, otherwise Drive.Version throws here.
+                // Items is filled from Source only when no list was passed in; that also sets
+                // Drive when none was set, before the iterators are built from Drive.Version.
+                if (Items == null)
+                {
+                    Items = BuildQueue(Source);
+                }
                 ParamIterator staticIter = new JaltadexM1000JsonIterator(Drive.Version);
                 ParamIterator ixbezaIterator = new IxbezaInterfaceParamIterator(Drive.Version);
                 ParItem itemToUpload;
                 List<int> modReg = null;
                 bool modList = false;
 
-                // Items is filled from Source only when no list was passed in.
-                if (Items == null)
-                {
-                    Items = BuildQueue(Source);
-                }
                 Console.WriteLine(string.Format("Uploading {0} items", Items.Count));
 
                 _progress = new UploadWorker.UploadProgress(Items.Count);
@@ -595,7 +596,7 @@ namespace ParLib.Workers
                 }
                 // This message appears for any final mismatch or for no reply at all. errored
                 // stays false, but the caller still stops because changed is false.
-                if (!changed && !loop)
+                if (!changed)
                 {
                     System.Windows.MessageBox.Show("Unable to update register \"" + regName + "\" and it is not the same as on the drive. cannot safely proced with the upload.");
                 }

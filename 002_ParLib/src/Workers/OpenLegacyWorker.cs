@@ -192,12 +192,15 @@ namespace ParLib.Workers
 
                         default: // Comment Displayed on Hardware.
 
-                            // Any other type byte means the rest of the stream is comment text.
-                            // The buffer is refilled from offset 0, so the parsed header is
-                            // overwritten, and Build is expected to return null for it.
-                            len = fileStream.Read(buffer, 0, buffer.Length);
-                            _progress.ByteCount += len;
-                            sb.Append(Encoding.UTF8.GetString(buffer, 0, len));
+                            // Any other type byte means the rest of the stream is comment text,
+                            // read to its end however long. The buffer is refilled from offset 0,
+                            // so the parsed header is overwritten, and Build is expected to return
+                            // null for it.
+                            while ((len = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                _progress.ByteCount += len;
+                                sb.Append(Encoding.UTF8.GetString(buffer, 0, len));
+                            }
                             break;
                     }
 

@@ -260,7 +260,7 @@ namespace ParLib.Workers
                         case UploadState.LOAD:
                             // A new line is sent only after the drive has acknowledged a load or
                             // burn; a line is burned only after the drive echoes back the same
-                            // bytes that were sent.
+                            // bytes that were sent. Any other reply ends the upload.
                             if (iMessage is BurnMessage || iMessage is LoadMessage)
                             {
                                 // ReadLine returns null at end of file, which would throw; end of
@@ -274,7 +274,7 @@ namespace ParLib.Workers
                                 _progress.ByteCount += l.Length;
                                 _progress.RecordCount++;
                             }
-                            else if ((iMessage is HexMessage) && (oMessage != null) && (ArraysEqual(iMessage.Data, oMessage.Data, iMessage.Data.Length)))
+                            else if ((iMessage is HexMessage) && (oMessage != null) && (iMessage.Data.Length == oMessage.Data.Length) && (ArraysEqual(iMessage.Data, oMessage.Data, iMessage.Data.Length)))
                             {
                                 if (f.EndOfStream)
                                 {
@@ -292,6 +292,10 @@ namespace ParLib.Workers
                                     }
                                 }
                             }
+                            else
+                            {
+                                _running = false;
+                            }
                             break;
                         case UploadState.COMPLETE:
                             _running = false;
@@ -306,10 +310,11 @@ namespace ParLib.Workers
             }
             // The shorter timeout is restored afterwards, even after cancellation or a failure.
             COMPort.ReadTimeout = 135;
-            // A drive that stopped answering ends the loop before COMPLETE: that is an error.
+            // A drive that stopped answering, or answered out of turn, ends the loop before COMPLETE:
+            // that is an error.
             if (state != UploadState.COMPLETE && !e.Cancel)
             {
-                throw new TimeoutException("No response from the drive");
+                throw new TimeoutException("No valid response from the drive");
             }
         }
     }

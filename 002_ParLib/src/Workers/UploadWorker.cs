@@ -166,6 +166,11 @@ namespace ParLib.Workers
             }
             while (_running)
             {
+                if (CancellationPending)
+                {
+                    e.Cancel = true;
+                    break;
+                }
                 switch (state)
                 {
                     case UploadState.HANDSHAKE:

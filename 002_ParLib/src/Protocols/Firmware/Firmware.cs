@@ -164,14 +164,7 @@ namespace ParLib.Protocols.Firmware
                     _bytesRemain--;
                     if (_bytesRemain == 0)
                     {
-                        //only send if it is a ':' message
-                        if (_msgId == (byte)':')
-                        {
-                            // Only ':' frames complete here, before their checksum byte. An
-                            // 'S'/'v' frame instead goes on to CHECKSUM_BYTE and completes there.
-                            msgComplete = true; //send message here
-                        }
-                        //next byte read should be checksum
+                        //next byte read should be checksum; every frame completes there
                         _state = State.CHECKSUM_BYTE;
                     }
                     break;

@@ -37,9 +37,7 @@ namespace ParLib.Protocols.Firmware {
 				case PingMessage.ID_DRIVE:
 					msg = new PingMessage(buffer);
 					break;
-				// Only the drive-side ID is listed, because AbortMessage.ID_PC equals
-				// ResetMessage.ID_PC and a duplicate case label would not compile; a PC-side abort
-				// buffer builds a ResetMessage.
+				case AbortMessage.ID_PC:
 				case AbortMessage.ID_DRIVE:
 					msg = new AbortMessage(buffer);
 					break;

@@ -8,10 +8,10 @@ namespace ParLib.Protocols.Firmware.Messages {
         public const int ID_DRIVE = (0x53 << 8) | COMMAND_CHAR;
 
         /// <summary>
-        /// The sector byte is at index 2 and the checksum at index 3: 0x43 + 0x45 + 0x00 + 0x48 =
+        /// The sector byte is at index 2 and the checksum at index 3: 0x43 + 0x45 + 0x00 + 0x78 =
         /// 0x100.
         /// </summary>
-        public static readonly byte[] DefaultData = new byte[] { 0x43, 0x45, 0x00, 0x48 };
+        public static readonly byte[] DefaultData = new byte[] { 0x43, 0x45, 0x00, 0x78 };
 
         public const int OFFSET_SECTOR = 2;
 
@@ -35,6 +35,7 @@ namespace ParLib.Protocols.Firmware.Messages {
 
         public EraseMessage(byte[] data)
             : base(data) {
+            _Sector = Data[OFFSET_SECTOR];
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 namespace ParLib.Protocols.Firmware.Messages {
     /// <summary>
-    /// Firmware reset command; the PC-side ID also matches AbortMessage.ID_PC.
+    /// Firmware reset command.
     /// </summary>
     public class ResetMessage : FirmwareMessage {
         public const int COMMAND_CHAR = 0x72;

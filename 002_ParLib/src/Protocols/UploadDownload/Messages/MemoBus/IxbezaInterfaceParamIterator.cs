@@ -118,7 +118,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
 			regNumber = -1;
 			var result = parameters[name];
 			if(result != null) {
-				regNumber = result.First["regNum"].Value<int>();
+				regNumber = result["regNum"].Value<int>();
 				return true;
 			}
 			return false;

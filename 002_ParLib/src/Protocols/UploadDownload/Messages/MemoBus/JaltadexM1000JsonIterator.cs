@@ -813,14 +813,14 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
         /// stay the same
         /// </summary>
         public override void prevParam() {
-            // When stepping back into the previous submenu, this lands on that submenu's first
-            // param, not its last.
+            // When stepping back into the previous submenu, this lands on that submenu's last
+            // param.
             currentParam = (JObject)currentParam.Previous;
             if (currentParam == null) {
                 currentSubmenu = (JProperty)currentSubmenu.Previous;
                 if (currentSubmenu == null)
                     return;
-                currentParam = (JObject)currentSubmenu.First.First;
+                currentParam = (JObject)currentSubmenu.First.Last;
             }
         }
 
