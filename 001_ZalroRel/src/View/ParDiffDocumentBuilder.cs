@@ -84,8 +84,8 @@ namespace ZalroRel.View
         {
             TableRowGroup diffGroup = new TableRowGroup();
             
-            // BuildComparison returns an empty row for result types it does not handle, including
-            // DoesNotExistResult. Such a result is still counted below.
+            // BuildComparison returns an empty row for result types it does not handle. Such a
+            // result is still counted below.
             diffGroup.Rows.Add(BuildComparison(diff, t));
             
             t.RowGroups.Add(diffGroup);
@@ -328,15 +328,17 @@ namespace ZalroRel.View
             ListParItem lPar = (ListParItem)diff.Left;
             ListParItem rPar = (ListParItem)diff.Right;
 
-            // Both positions are looked up in the left item's Positions list only, so the right
-            // value's name comes from the left file's position list. When several positions share
-            // a value, the last one wins. When none matches, the text stays "(null)".
+            // Each value is looked up in its own item's Positions list. When several positions
+            // share a value, the last one wins. When none matches, the text stays "(null)".
             foreach (var pos in lPar.Positions)
             {
                 if (lPar.Value == pos.Value)
                 {
                     left = pos;
                 }
+            }
+            foreach (var pos in rPar.Positions)
+            {
                 if (rPar.Value == pos.Value)
                 {
                     right = pos;
@@ -463,15 +465,16 @@ namespace ZalroRel.View
 
         public TableRow Build(DoesNotExistResult diff)
         {
-            // This builds a single cell instead of twelve. BuildComparison never calls this
-            // overload.
+            // A single cell across all twelve columns names the item and the file it is missing
+            // from.
             TableRow row = new TableRow()
             {
                 Cells =
                 {
-                    BuildCell("DOES NOT EXIST", true)
+                    BuildCell(diff.Left == null ? diff.Right.Name + ": DOES NOT EXIST in the left file" : diff.Left.Name + ": DOES NOT EXIST in the right file", true)
                 }
             };
+            row.Cells[0].ColumnSpan = 12;
 
             return row;
         }
@@ -508,6 +511,12 @@ namespace ZalroRel.View
                 LineNum++;
 
                 row = Build((LogicResult)diff);
+            }
+            else if (diff is DoesNotExistResult)
+            {
+                LineNum++;
+
+                row = Build((DoesNotExistResult)diff);
             }
 
             return row;

@@ -117,10 +117,16 @@ namespace ZalroRel.View
         {
             // Get all groups
             Dictionary<string, List<ParItem>> groups = new Dictionary<string, List<ParItem>>();
-            // Unlike appendMenu, this has no "U0 Utility" case. Every top-level node is treated as
-            // a container of groups, two levels above the parameters.
+            // As in appendMenu, the "U0 Utility" node holds its parameters directly and becomes a
+            // single group named after itself. Every other top-level node is a container of
+            // groups, two levels above the parameters.
             foreach(TreeNodeViewModel node in root.Children)
             {
+                if (node.Name == "U0 Utility")
+                {
+                    groups.Add(node.Name, node.Children.Select(leaf => (ParItem)leaf.Data).ToList());
+                    continue;
+                }
                 foreach (TreeNodeViewModel subnode in node.Children)
                 {
                     List<TreeNodeViewModel> subMenues = subnode.Children.Cast<TreeNodeViewModel>().ToList();

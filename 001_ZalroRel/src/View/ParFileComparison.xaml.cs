@@ -249,9 +249,9 @@ namespace ZalroRel.View
             ParxFile leftFile = new ParxFile() { Drive = LeftParFile.Drive, Items = LeftParFile.Items },
                 rightFile = new ParxFile() { Drive = RightParFile.Drive, Items = RightParFile.Items };
 
-            // The worker is created once and then reused with new inputs. Progress and completion
-            // handlers are attached only on creation, so repeated comparisons do not subscribe
-            // twice. The FirmwareVersionPositionString flag is taken only on the first call.
+            // The worker is created once and then reused with new inputs and the new
+            // FirmwareVersionPositionString flag. Progress and completion handlers are attached
+            // only on creation, so repeated comparisons do not subscribe twice.
             if (_Worker == null)
             {
                 _Worker = new CompareWorker(leftFile, rightFile, FirmwareVersionPositionString);
@@ -263,10 +263,13 @@ namespace ZalroRel.View
             {
                 _Worker.LeftFile = leftFile;
                 _Worker.RightFile = rightFile;
+                _Worker.CompareFirmwareWithPositionString = FirmwareVersionPositionString;
             }
 
-            // Rows from earlier runs are not cleared here. DiffResults and both item lists keep
-            // growing with each run.
+            // Rows and results from an earlier run are cleared, so each run shows only its own.
+            DiffResults.Clear();
+            LeftDifferences.Items.Clear();
+            RightDifferences.Items.Clear();
             _Worker.RunWorkerAsync();
         }
 

@@ -160,16 +160,19 @@ namespace ZalroRel.View
             }
 
             this.Diffs.Clear();
+            this.DiffResults.Clear();
 
             // Both sides are wrapped as ParxFile, whatever format they were loaded from, so the
             // worker compares items of one kind.
             var leftParfile = new ParxFile(this.LeftParfile.Drive, this.LeftParfile.Items);
             var rightParfile = new ParxFile(this.RightParfile.Drive, this.RightParfile.Items);
-            // One worker is reused and only its files are swapped, so the event handlers are
-            // attached exactly once. Calling RunWorkerAsync while it is still busy throws.
-            if (this._Worker == null)
+            // An idle worker is reused and only its files are swapped, so its event handlers are
+            // attached once. A worker still busy with an earlier comparison is cancelled and a new
+            // one takes the files, as does a left drive of the other family, because the worker
+            // picks its compare routine from the left drive when it is made.
+            if (this._Worker == null || this._Worker.IsBusy || this._Worker.LeftFile.Drive.IsIxbeza != leftParfile.Drive.IsIxbeza)
             {
-                
+                this._Worker?.CancelAsync();
                 this._Worker = new CompareWorker(leftParfile, rightParfile);
                 this._Worker.ProgressChanged += this.callback_Worker_ProgressChanged;
                 this._Worker.RunWorkerCompleted += this.callback_Worker_RunWorkerCompleted;
@@ -196,11 +199,12 @@ namespace ZalroRel.View
 
         /// <summary>
         /// Each progress report carries one DiffResult. Every result is kept in DiffResults, but
-        /// only those with differences become rows in Diffs.
+        /// only those with differences become rows in Diffs. Reports from a replaced worker are
+        /// ignored.
         /// </summary>
         private void callback_Worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            if (e.UserState != null && e.UserState is DiffResult)
+            if (sender == this._Worker && e.UserState != null && e.UserState is DiffResult)
             {
                 var diff = e.UserState as DiffResult;
                 this.DiffResults.Add(diff);
@@ -474,24 +478,35 @@ namespace ZalroRel.View
         }
 
         /// <summary>
-        /// This returns the ParFile even when opening fails, so the null check in the callers never
-        /// skips anything.
+        /// Returns null when the path is rejected outright. The file itself is read in the
+        /// background, so a file that is missing, unreadable or malformed is reported when its
+        /// open fails, and it never opens.
         /// </summary>
         private ParFile openParFileOrDisplayErrorMessage(String path)
         {
             var par = new ParFile(path);
             par.Opened += this.callback_ParFile_Opened;
-            par.Open();
+            par.OpenWorkerFailed += () => MessageBox.Show("The file \"" + path + "\" could not be opened.", "Open Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            try
+            {
+                par.Open();
+            }
+            catch (ArgumentException ex)
+            {
+                MessageBox.Show(ex.Message, "Open Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return null;
+            }
             return par;
         }
 
         /// <summary>
-        /// The comparison only starts once both sides are set. This handler can fire before
-        /// LeftParfile or RightParfile is assigned by the caller.
+        /// The comparison only starts once both sides are set and open. Opened is raised when the
+        /// background open completes, after the caller has assigned the file to its side; a side
+        /// whose file failed to open holds the comparison back.
         /// </summary>
         private void callback_ParFile_Opened(ParFile par)
         {
-            if (this.LeftParfile == null || this.RightParfile == null)
+            if (this.LeftParfile == null || this.RightParfile == null || !this.LeftParfile.IsOpen || !this.RightParfile.IsOpen)
             {
                 return;
             }
