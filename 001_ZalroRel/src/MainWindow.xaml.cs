@@ -51,6 +51,7 @@ namespace ZalroRel
 
         private List<COMPortView> NewList = new List<COMPortView>();
         private object NewListKey = new object();
+        private object DetectorKey = new object();
         private bool ComPortRefreshed = false;
         private List<COMPortView> NewListUnderConstruction = new List<COMPortView>();
         private Stopwatch detecterTimeFilter = new Stopwatch();
@@ -395,33 +396,37 @@ namespace ZalroRel
 
             // Rescans only when the detector is idle and at least 500 ms have passed since the
             // last rescan, or on the very first call. A burst of device-change events then starts
-            // one scan, and events arriving during a scan are dropped.
-            if (!_Detector.IsBusy)
+            // one scan, and events arriving during a scan are dropped. The events arrive on several
+            // threads, so the check and the start are made under one lock.
+            lock (DetectorKey)
             {
-                if (detecterTimeFilter.ElapsedMilliseconds > 500 || !detecterTimeFilter.IsRunning)
+                if (!_Detector.IsBusy)
                 {
-                    if (detecterTimeFilter.IsRunning)
+                    if (detecterTimeFilter.ElapsedMilliseconds > 500 || !detecterTimeFilter.IsRunning)
                     {
-                        detecterTimeFilter.Restart();
-                    }
-                    else
-                    {
-                        detecterTimeFilter.Start();
-                    }
+                        if (detecterTimeFilter.IsRunning)
+                        {
+                            detecterTimeFilter.Restart();
+                        }
+                        else
+                        {
+                            detecterTimeFilter.Start();
+                        }
 
-                    //This line is important we need a new list to be objects
-                    //With no reference to the original list because we want to clean up the GUI list
-                    NewListUnderConstruction = new List<COMPortView>();
+                        //This line is important we need a new list to be objects
+                        //With no reference to the original list because we want to clean up the GUI list
+                        NewListUnderConstruction = new List<COMPortView>();
 
-                    // The drop-down handlers pass false as the sender so that opening or closing
-                    // the list rescans without dropping the current port. WMI events pass a
-                    // non-bool sender and always clear the selection.
-                    if ((sender is bool && ((bool)sender) == true) || !(sender is bool))
-                    {
-                        SelectedPort = null;
+                        // The drop-down handlers pass false as the sender so that opening or closing
+                        // the list rescans without dropping the current port. WMI events pass a
+                        // non-bool sender and always clear the selection.
+                        if ((sender is bool && ((bool)sender) == true) || !(sender is bool))
+                        {
+                            SelectedPort = null;
+                        }
+
+                        _Detector.RunWorkerAsync();
                     }
-
-                    _Detector.RunWorkerAsync();
                 }
             }
         }
@@ -797,15 +802,16 @@ namespace ZalroRel
                 ParFileClosing(par, out Cancel);
                 if (!Cancel)
                 {
-                    CloseButton_Click(sender, e, par);
+                    // The tab leaves the list first, so the retitling no longer counts it.
                     tab.CloseButton_Click(sender, e);
+                    CloseButton_Click(sender, e, par);
                 }
             };
             tab.Content = control;
 
             // Finds open tabs whose titles end with the new file's name, so all of them, the new
             // tab included, can be retitled with enough parent folders to tell them apart.
-            var rex = new Regex(Path.GetFileName(par.Path) + "$");
+            var rex = new Regex(Regex.Escape(Path.GetFileName(par.Path)) + "$");
             var changedTabs = new List<ClosableTab>() { };
             var needsFixed = false;
 
@@ -822,8 +828,8 @@ namespace ZalroRel
 
                     if (filevm != null)
                     {
-                        // The same path is already open in another tab. Widening would loop
-                        // without end on two identical paths, so the group is dropped.
+                        // The same path is already open in another tab, so the group is dropped
+                        // and the new tab keeps its bare file name.
                         if (par.Path == filevm.ParFile.Path)
                         {
                             needsFixed = false;
@@ -861,7 +867,9 @@ namespace ZalroRel
             {
                 foreach (ClosableTab otherName in listNames)
                 {
-                    if (((ClosableHeader)name.Header).Title == ((ClosableHeader)otherName.Header).Title && !name.Equals(otherName))
+                    // As for the menu names, a clash is the same title with a different full path.
+                    if (((ClosableHeader)name.Header).Title == ((ClosableHeader)otherName.Header).Title && !name.Equals(otherName)
+                        && ((name.Content as UserControl).Content as ParFileViewModel).ParFile.Path != ((otherName.Content as UserControl).Content as ParFileViewModel).ParFile.Path)
                     {
                         return true;
                     }
@@ -888,8 +896,8 @@ namespace ZalroRel
 
             // Each pass adds one more parent folder to every title in the group until no two
             // titles match. Starting at 2, "x\f.par" and "y\f.par" become distinct on the first
-            // pass. Two tabs with the same full path would never become distinct, so callers leave
-            // the same path out of the group.
+            // pass. Tabs with the same full path never count as duplicates, so they cannot keep the
+            // loop running.
             while (anyDuplicates)
             {
                 foreach (var tab in toUpdate)
@@ -927,7 +935,7 @@ namespace ZalroRel
             OpenedParFiles.Remove(par);
             // After a tab closes, the remaining tabs sharing its file name are retitled. With one
             // survivor left, it returns to its bare file name.
-            var rex = new Regex(Path.GetFileName(par.Path) + "$");
+            var rex = new Regex(Regex.Escape(Path.GetFileName(par.Path)) + "$");
             var changedTabs = new List<ClosableTab>() { };
             var needsFixed = false;
             foreach (ClosableTab tab in this.Tabs.Items)
@@ -1071,8 +1079,10 @@ namespace ZalroRel
             }
 
             // M1000 and HPV1000 use the MemoBus downloader with a database version. Other drives
-            // use the classic downloader.
-            if (SelectedDrive.Drive is M1000 || SelectedDrive.Drive is HPV1000)
+            // use the classic downloader. As in DownloadTempFile, the choice follows the detected
+            // type: only an exact M1000 or HPV1000 detection, whose single candidate is then the
+            // selected drive, takes the MemoBus path.
+            if (currentDriveType == EDriveType.M1000 || currentDriveType == EDriveType.HPV1000)
             {
                 var downloader = new MemoBusDownloadWorker(2000, SelectedDrive.Drive);
                 var progressDialog = new DownloadProgressDialog(downloader, saveDialog.FileName, Path.GetFileName(saveDialog.FileName), 150);
@@ -2340,10 +2350,9 @@ namespace ZalroRel
         {
             var name = Path.GetFileName(par.Path);
             var changedNames = new HashSet<Tuple<string, string>>();
-            // The file name is used as a regex without escaping. The dots in "f.par" match any
-            // character, so the group may take in some names that only look alike. The "$" anchors
-            // the match to the end, so "x\f.par" matches "f.par".
-            var rex = new Regex(name + "$");
+            // The file name is escaped, so its dots and brackets match only themselves. The "$"
+            // anchors the match to the end, so "x\f.par" matches "f.par".
+            var rex = new Regex(Regex.Escape(name) + "$");
             foreach (Tuple<string, string> pair in OpenedParFilesMenu)
             {
                 // The path is already listed, so nothing is added and no names are widened. This
@@ -2649,6 +2658,13 @@ namespace ZalroRel
                 {
                     left_file = ((tab.Content as UserControl).Content as ParFileViewModel).ParFile;
                 }
+            }
+
+            // The selected tab may no longer hold a parameter file once this file has opened; as
+            // in DoCompare, there is then nothing to compare with.
+            if (left_file == null)
+            {
+                return;
             }
 
             if ((left_file.Drive.IsIxbeza || rightFile.Drive.IsIxbeza) && !left_file.Drive.CompareDriveType(rightFile.Drive))
