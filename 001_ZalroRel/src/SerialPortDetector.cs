@@ -74,7 +74,10 @@ namespace ZalroRel {
             while (isRunning) {
                 // Is a cancellation requested?
                 if (CancellationPending) {
-                    // Indicate cancellation, cleanup and return
+                    // Indicate cancellation, stop the query and its observer, cleanup and return
+                    observer.Completed -= new CompletedEventHandler(Results_Completed);
+                    observer.ObjectReady -= new ObjectReadyEventHandler(Results_ObjectReady);
+                    observer.Cancel();
                     e.Cancel = true;
                     isRunning = false;
                     return;

@@ -124,8 +124,7 @@ namespace ZalroRel.Dialogs
                 if (e.Cancelled || e.Error != null)
                 {
                     this.DialogResult = false;
-                    // Errors of other types close the dialog with a false result without a
-                    // message.
+                    // Errors of other types are shown under "Error".
                     if (e.Error is System.TimeoutException)
                     {
                         MessageBox.Show(e.Error.Message, "Timeout error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -137,6 +136,10 @@ namespace ZalroRel.Dialogs
                         e.Error is System.InvalidOperationException)
                     {
                         MessageBox.Show(e.Error.Message, "IO error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else if (e.Error != null)
+                    {
+                        MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
                 else

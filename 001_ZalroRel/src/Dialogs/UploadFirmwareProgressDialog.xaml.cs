@@ -151,6 +151,8 @@ namespace ZalroRel.Dialogs
             // the close event originated from clicking either the Cancel button or the Close ("X") button
             if (this.IsWindowCancel)
             {
+                _estimateTimer.Stop();
+                _estimateCalculateTimer.Stop();
                 return;
             }
             else if (e.Cancelled || e.Error != null) // the user successfully cancelled,(by clicking Cancel on this window) or the error property is not null
@@ -173,6 +175,10 @@ namespace ZalroRel.Dialogs
                                                           || e.Error is System.InvalidOperationException)
                 {
                     System.Windows.MessageBox.Show(e.Error.Message, "IO error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                else if (e.Error != null)
+                {
+                    System.Windows.MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
 

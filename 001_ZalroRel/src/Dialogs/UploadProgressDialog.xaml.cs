@@ -137,6 +137,10 @@ namespace ZalroRel.Dialogs
                     {
                         System.Windows.MessageBox.Show(e.Error.Message, "IO error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
+                    else if (e.Error != null)
+                    {
+                        System.Windows.MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
 
                 // make the cancel button unclickable and available to close

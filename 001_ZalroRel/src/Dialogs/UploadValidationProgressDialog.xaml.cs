@@ -69,7 +69,7 @@ namespace ZalroRel.Dialogs
                     if (e.Error is System.TimeoutException)
                     {
                         // Timeouts get their own caption. The other listed types share "IO error",
-                        // and any other error type shows no message.
+                        // and any other error type is shown under "Error".
                         System.Windows.MessageBox.Show(e.Error.Message, "Timeout error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     else if (e.Error is System.IO.IOException || e.Error is System.UnauthorizedAccessException
@@ -77,6 +77,10 @@ namespace ZalroRel.Dialogs
                                                               || e.Error is System.InvalidOperationException)
                     {
                         System.Windows.MessageBox.Show(e.Error.Message, "IO error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else if (e.Error != null)
+                    {
+                        System.Windows.MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
                 else

@@ -559,11 +559,14 @@ namespace ZalroRel.ViewModels
 
             // The modified flags are cleared as soon as the save starts, before it finishes. A
             // failed save is reported only through the Error on Saved. Parameters is null when the
-            // file was opened with ForView off, so this loop needs it to be set.
-            foreach (var item in Parameters)
+            // file was opened with ForView off, and there are then no item flags to clear.
+            if (Parameters != null)
             {
-                item.IsModified = false;
-                item.HandleSave();
+                foreach (var item in Parameters)
+                {
+                    item.IsModified = false;
+                    item.HandleSave();
+                }
             }
             IsModified = false;
         }

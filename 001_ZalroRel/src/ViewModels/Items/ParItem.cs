@@ -56,7 +56,7 @@ namespace ZalroRel.ViewModels.Items
         protected string _Name;
         public string Name
         {
-            get { if (!useStandardName) { return _Name; } else { return standardName; } }
+            get { if (!useStandardName) { return _Name; } else { return standardName ?? _Name; } }
             set 
             { 
                 _Name = value;
