@@ -143,10 +143,10 @@ namespace ZalroRel
             string parLibInfo;
             try
             {
-                // A bare file name is resolved against the current working directory, not the
-                // program folder. Only a missing file is reported in the text; other failures
-                // propagate out of the constructor.
-                parLibInfo = FileVersionInfo.GetVersionInfo(LIBRARY_DLL).FileVersion;
+                // The library is looked up in the program folder, whatever the working directory.
+                // Only a missing file is reported in the text; other failures propagate out of
+                // the constructor.
+                parLibInfo = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LIBRARY_DLL)).FileVersion;
             }
             catch (FileNotFoundException)
             {
@@ -155,6 +155,7 @@ namespace ZalroRel
 
             // Bind values to the UI
             AppName = productAttribute.Product;
+            Description = descriptionAttribute.Description;
             Version = version.ToString();
             LibVersion = parLibInfo;
             Company = companyAttribute.Company;

@@ -7,11 +7,7 @@ namespace ZalroRel {
     /// </summary>
     public class DialogFactory {
 
-        /// <summary>
-        /// The pattern part is "*par" without a dot, so it also matches names such as "xpar" with
-        /// no extension.
-        /// </summary>
-        public const string FILTER_ALL_PAR = "All Parameter files (*.parx;*.par)|*.parx;*par";
+        public const string FILTER_ALL_PAR = "All Parameter files (*.parx;*.par)|*.parx;*.par";
         public const string FILTER_PARX = @"Parameter files (*.parx)|*.parx";
         public const string FILTER_PAR = @"Legacy parameter files (*.par)|*.par";
         public const string FILTER_ALL = "All files (*.*)|*.*";

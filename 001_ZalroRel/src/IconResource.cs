@@ -200,15 +200,18 @@ namespace ZalroRel
         /// <returns></returns>
         public static ImageSource GetImage(string resource) {
 
-            // OnLoad caches the pixels on construction, so the resource stream is not needed after
+            // OnLoad caches the pixels on construction, so the resource stream is closed after
             // this call.
-            PngBitmapDecoder source = new PngBitmapDecoder(
-                App.GetResourceStream(new System.Uri(resource, System.UriKind.Relative)).Stream,
-                BitmapCreateOptions.None,
-                BitmapCacheOption.OnLoad);
-            
-            // Only the first frame is returned.
-            return source.Frames[0];
+            using (var stream = App.GetResourceStream(new System.Uri(resource, System.UriKind.Relative)).Stream)
+            {
+                PngBitmapDecoder source = new PngBitmapDecoder(
+                    stream,
+                    BitmapCreateOptions.None,
+                    BitmapCacheOption.OnLoad);
+
+                // Only the first frame is returned.
+                return source.Frames[0];
+            }
         }
         #endregion
     }

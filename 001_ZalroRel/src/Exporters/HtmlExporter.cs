@@ -70,11 +70,11 @@ namespace ZalroRel.Exporters
                 string writeDefault = "";
                 if (li.SelectedPosition != null)
                     value = li.SelectedPosition.Name;
-                // ListItem rows decide the Default cell from li.HasDefault, not from the
-                // hasDefault argument, and always emit six cells.
-                if (li.HasDefault)
+                // As for numeric rows, the Default cell is emitted only when hasDefault is set; it
+                // holds the default only when the list item has one.
+                if (hasDefault)
                 {
-                    writeDefault = li.DefaultValueString;
+                    writeDefault = "<td>" + (li.HasDefault ? li.DefaultValueString : "") + "</td>";
                 }
 
                 string displayName = trimmer.Replace(li.Name, " ").PadRight(18, '.');
@@ -83,7 +83,7 @@ namespace ZalroRel.Exporters
                     "<td>" + value.Trim() + "</td>" +
                     "<td></td>" +
                     "<td></td>" +
-                    "<td>" + writeDefault + "</td>" +
+                    writeDefault +
                     "<td></td>" +
                     "</tr>");
 

@@ -351,8 +351,8 @@ namespace ZalroRel.ViewModels
                     par.UseStandardName = false;
                     // In the modified view, menu 3 items, and standard-only items when HPV1000
                     // menus are allowed, are never listed. Other items are listed when they differ
-                    // from their default. Items that are neither numeric nor list items get no
-                    // Accepted decision at all.
+                    // from their default. Items that are neither numeric nor list items are not
+                    // listed.
                     if (par.JaltadexMenu == 3 || (AllowHPV1000Menu && par.isStandardMenuOnly))
                     {
                         FilterBySearchBox(sender, e, false);
@@ -370,6 +370,10 @@ namespace ZalroRel.ViewModels
                             var l = par as ListItem;
                             FilterBySearchBox(sender, e, l.Value != l.DefaultValue);
                             return;
+                        }
+                        else
+                        {
+                            FilterBySearchBox(sender, e, false);
                         }
                     }
                     return;

@@ -107,11 +107,11 @@ namespace ZalroRel.Resources.DataTemplates
 
                 if (presenter == null)
                 {
-                    grid.ScrollIntoView(row, grid.Columns[1]);
+                    grid.ScrollIntoView(row, grid.Columns[column]);
                     presenter = GetVisualChild<DataGridCellsPresenter>(row);
                 }
 
-                return (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(1);
+                return (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
             }
             return null;
         }

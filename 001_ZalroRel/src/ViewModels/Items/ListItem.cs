@@ -88,8 +88,8 @@ namespace ZalroRel.ViewModels.Items {
                     NameBackground = System.Windows.Media.Brushes.LightGray;
                     ValueBackground = System.Windows.Media.Brushes.LightGray;
                     ValueForeground = System.Windows.Media.Brushes.DarkGray;
-                    DefaultBackground = System.Windows.Media.Brushes.DarkGray;
-                    DefaultForeground = System.Windows.Media.Brushes.LightGray;
+                    DefaultBackground = System.Windows.Media.Brushes.LightGray;
+                    DefaultForeground = System.Windows.Media.Brushes.DarkGray;
                     break;
 
                   // Only the value cell is recoloured. The name and default cells keep whatever
@@ -280,6 +280,7 @@ namespace ZalroRel.ViewModels.Items {
                 }
                 int i = 0;
                 var positions = value.Positions;
+                Positions.Clear();
                 foreach (ListParItem.Position position in value.Positions) {
                     var p = new ListItemPosition(driveVersion, position);
                     Positions.Add(p);
