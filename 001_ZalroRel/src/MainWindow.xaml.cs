@@ -1113,6 +1113,12 @@ namespace ZalroRel
         private void Saver_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             var saver = sender as SaveWorker;
+            // A failed save is reported, and the destination is not reopened as if it were saved.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "Save Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             if (saver != null)
             {
                 // The third argument marks this as a file reopened right after saving.
