@@ -40,6 +40,18 @@ namespace ParLib.Tests
             Assert.True(result.HasDifferences);
         }
 
+        [Fact]
+        public void M1000UnitsThatDifferAreSeen()
+        {
+            ParxFile left = OpenParx(Data("m1000_min.parx"));
+            ParxFile right = OpenParx(Data("m1000_min.parx"));
+            right.Items.Single(p => p.Name == "Display Units").Value = 0; // Hz
+
+            var results = RunCompare(new CompareWorker(left, right)).OfType<ParLib.Compare.IxbezaResults.NumericResult>();
+
+            Assert.All(results, numeric => Assert.True(numeric.IsUnitStringDifferent && numeric.HasDifferences));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
