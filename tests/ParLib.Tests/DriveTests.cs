@@ -56,17 +56,22 @@ namespace ParLib.Tests
             return (type, version);
         }
 
-        internal static void Run(BackgroundWorker worker)
+        internal static RunWorkerCompletedEventArgs Run(BackgroundWorker worker, bool cancel = false)
         {
             var done = new ManualResetEventSlim();
             RunWorkerCompletedEventArgs result = null;
             worker.RunWorkerCompleted += (s, e) => { result = e; done.Set(); };
             worker.RunWorkerAsync();
+            if (cancel)
+            {
+                worker.CancelAsync(); // as a progress dialog's close does
+            }
             Assert.True(done.Wait(60000));
             if (result.Error != null)
             {
                 throw result.Error;
             }
+            return result;
         }
 
         // MainWindow.DownloadButton_Click for an M1000: the detected version is the drive's.
@@ -286,16 +291,8 @@ namespace ParLib.Tests
             Start("hpv900s2", "hpv900s2_min.par");
             ParxFile file = OpenLegacy(Data("hpv900s2_min.par"));
             Assert.Equal(EDriveType.HPV900S2, Detect().type);
-            var uploader = new UploadWorker(file.Items, 2000);
-            var done = new ManualResetEventSlim();
-            RunWorkerCompletedEventArgs result = null;
-            uploader.RunWorkerCompleted += (s, e) => { result = e; done.Set(); };
 
-            uploader.RunWorkerAsync();
-            uploader.CancelAsync(); // as the progress dialog's close does
-
-            Assert.True(done.Wait(60000));
-            Assert.True(result.Cancelled);
+            Assert.True(Run(new UploadWorker(file.Items, 2000), cancel: true).Cancelled);
             Assert.Equal(0, drive.FlashSaves);
         }
 
