@@ -311,7 +311,7 @@ namespace ParLib.Items {
             }
 
             item = new NumericParItem();
-            Array.Copy(buffer, offset, valueBytes, 0, 4);
+            Array.Copy(buffer, offset, valueBytes, 0, NumericParItem.LENGTH_VALUE);
             // BitConverter follows host byte order, so this assumes a little-endian host.
             Array.Reverse(valueBytes);
             item.Value = BitConverter.ToInt32(valueBytes, 0);
@@ -331,19 +331,19 @@ namespace ParLib.Items {
             item.MetricFormat = new byte[NumericParItem.LENGTH_METRIC_FORMAT];
             Array.Copy(buffer, offset + NumericParItem.OFFSET_METRIC_FORMAT, item.MetricFormat, 0, item.MetricFormat.Length);
 
-            Array.Copy(buffer, offset + NumericParItem.OFFSET_ENGLISH_MAX, valueBytes, 0, 4);
+            Array.Copy(buffer, offset + NumericParItem.OFFSET_ENGLISH_MAX, valueBytes, 0, NumericParItem.LENGTH_ENGLISH_MAX);
             Array.Reverse(valueBytes);
             item.EnglishMax = BitConverter.ToInt32(valueBytes, 0);
 
-            Array.Copy(buffer, offset + NumericParItem.OFFSET_METRIC_MAX, valueBytes, 0, 4);
+            Array.Copy(buffer, offset + NumericParItem.OFFSET_METRIC_MAX, valueBytes, 0, NumericParItem.LENGTH_METRIC_MAX);
             Array.Reverse(valueBytes);
             item.MetricMax = BitConverter.ToInt32(valueBytes, 0);
 
-            Array.Copy(buffer, offset + NumericParItem.OFFSET_ENGLISH_MIN, valueBytes, 0, 4);
+            Array.Copy(buffer, offset + NumericParItem.OFFSET_ENGLISH_MIN, valueBytes, 0, NumericParItem.LENGTH_ENGLISH_MIN);
             Array.Reverse(valueBytes);
             item.EnglishMin = BitConverter.ToInt32(valueBytes, 0);
 
-            Array.Copy(buffer, offset + NumericParItem.OFFSET_METRIC_MIN, valueBytes, 0, 4);
+            Array.Copy(buffer, offset + NumericParItem.OFFSET_METRIC_MIN, valueBytes, 0, NumericParItem.LENGTH_METRIC_MIN);
             Array.Reverse(valueBytes);
             item.MetricMin = BitConverter.ToInt32(valueBytes, 0);
 
@@ -365,21 +365,21 @@ namespace ParLib.Items {
 			}
 
             item = new ListParItem();
-            Array.Copy(buffer, offset, valueBytes, 0, 4);
+            Array.Copy(buffer, offset, valueBytes, 0, ListParItem.LENGTH_VALUE);
             Array.Reverse(valueBytes);
             item.Value = BitConverter.ToInt32(valueBytes, 0);
 
             byte[] nameBytes = new byte[ListParItem.LENGTH_NAME];
-            Array.Copy(buffer, offset + 6, nameBytes, 0, 16);
+            Array.Copy(buffer, offset + ListParItem.OFFSET_NAME, nameBytes, 0, ListParItem.LENGTH_NAME);
             item.Name = Encoding.ASCII.GetString(nameBytes);
             item.Name = item.Name.Replace("\0", String.Empty);
 
             if (drive is Hpv900S2)
             {
-                value = (int)buffer[offset + 5];
-                int ofsMid = buffer[offset + 4];
+                value = buffer[offset + ListParItem.OFFSET_COUNT_ALTAVIA];
+                int part = buffer[offset + ListParItem.OFFSET_PART_ALTAVIA];
 
-                switch(ofsMid)
+                switch(part)
                 {
                     // Values 1..4 are kept, 0 becomes 4, and anything above 4 is capped at 4.
                     case 0:  //0:87-10MLL?
@@ -407,8 +407,8 @@ namespace ParLib.Items {
             }
             else
             {
-                byte[] countBytes = new byte[2];
-                Array.Copy(buffer, offset + 4, countBytes, 0, 2);
+                byte[] countBytes = new byte[ListParItem.LENGTH_COUNT];
+                Array.Copy(buffer, offset + ListParItem.OFFSET_COUNT, countBytes, 0, ListParItem.LENGTH_COUNT);
                 Array.Reverse(countBytes);
                 value = BitConverter.ToInt16(countBytes, 0);
             }
@@ -466,7 +466,7 @@ namespace ParLib.Items {
             item.Value = BitConverter.ToInt32(buffer, offset);
 
             byte[] nameBytes = new byte[LogicParItem.LENGTH_NAME];
-            Array.Copy(buffer, offset + LogicParItem.OFFSET_NAME, nameBytes, 0, 18);
+            Array.Copy(buffer, offset + LogicParItem.OFFSET_NAME, nameBytes, 0, LogicParItem.LENGTH_NAME);
             item.Name = Encoding.ASCII.GetString(nameBytes);
             item.Name = item.Name.Replace("\0", String.Empty);
             item.Format = BitConverter.ToString(buffer, offset + LogicParItem.OFFSET_FORMAT,  LogicParItem.LENGTH_FORMAT);

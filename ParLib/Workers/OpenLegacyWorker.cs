@@ -82,24 +82,24 @@ namespace ParLib.Workers
 
                     switch (buffer[3])
                     {
-                        case 48:  //numeric item
+                        case NumericParItem.TYPEID:  //numeric item
                             // The body is read right after the 4-byte header, so Build always sees
                             // a whole record at offset 0.
-                            len = fileStream.Read(buffer, len, 66);
+                            len = fileStream.Read(buffer, len, NumericParItem.LENGTH);
                             _progress.ByteCount += len;
-                            if (len < 66)
+                            if (len < NumericParItem.LENGTH)
                                 throw new InvalidDataException("Corrupt numeric item");
                             break;
 
-                        case 50:
+                        case ListParItem.TYPEID:
                             //list item
                             int listSize = 0;
                             int base_ = len;
-                            len = fileStream.Read(buffer, len, 22);
+                            len = fileStream.Read(buffer, len, ListParItem.LENGTH);
                             _progress.ByteCount += len;
                             base_ += len;
 
-                            if (len < 22)
+                            if (len < ListParItem.LENGTH)
                                 throw new InvalidDataException("Corrupt list item");
                             
                             // This drive type stores list entries in chunks of at most 4 entries
@@ -109,8 +109,8 @@ namespace ParLib.Workers
                             if (ParxFile.Drive is Hpv900S2)
                             {
                                 listSize = buffer[9];
-                                int drive = buffer[8];
-                                switch(drive)
+                                int listPart = buffer[8];
+                                switch(listPart)
                                 {
                                     case 0:
                                         if (listSize > 4)
@@ -131,7 +131,7 @@ namespace ParLib.Workers
                                     default:
                                         throw new InvalidDataException("Unknown list part value");
                                 }
-                                len = fileStream.Read(buffer, base_, listSize * 18);
+                                len = fileStream.Read(buffer, base_, listSize * ListParItem.Position.LENGTH);
                             }
                             //Mag Explore List Part: last 2 bytes is real USHORT-bigendian-lised list-part. USHORT 26 is 00 1A,
                             //  to convert to real value simply take last two bytes and swap them so that the first byte is [1], and the second
@@ -145,46 +145,46 @@ namespace ParLib.Workers
                                 // or 468 bytes. Negative counts or counts that would overrun the
                                 // buffer are rejected.
                                 listSize = System.BitConverter.ToInt16(ary, 0);
-                                if (listSize < 0 || listSize * 18 > buffer.Length - base_)
+                                if (listSize < 0 || listSize * ListParItem.Position.LENGTH > buffer.Length - base_)
                                 {
                                     throw new InvalidDataException("Corrupt list positions");
                                 }
                                 //so list-part is 0x1A, or 26, read in it's enormity
-                                len = fileStream.Read(buffer, base_, listSize * 18);
+                                len = fileStream.Read(buffer, base_, listSize * ListParItem.Position.LENGTH);
                             }
                             _progress.ByteCount += len;
-                            if (len < listSize * 18)
+                            if (len < listSize * ListParItem.Position.LENGTH)
                             {
                                 throw new InvalidDataException("Corrupt list positions");
                             }
 
                             break;
 
-                        case 49: // Logic (pass/fail) item
+                        case LogicParItem.TYPEID: // Logic (pass/fail) item
 
-                            len = fileStream.Read(buffer, len, 36);
+                            len = fileStream.Read(buffer, len, LogicParItem.LENGTH);
                             _progress.ByteCount += len;
-                            if (len < 36)
+                            if (len < LogicParItem.LENGTH)
                             {
                                 throw new InvalidDataException("Corrupt logic item");
                             }
                             break;
 
-                        case 51:
+                        case LogicConfParItem.TYPEID:
 
-                            len = fileStream.Read(buffer, len, 20);
+                            len = fileStream.Read(buffer, len, LogicConfParItem.LENGTH);
                             _progress.ByteCount += len;
-                            if (len < 20)
+                            if (len < LogicConfParItem.LENGTH)
                             {
                                 throw new InvalidDataException("Corrupt logic conf item");
                             }
                             break;
 
-                        case 52:
+                        case LogicFuncParItem.TYPEID:
 
-                            len = fileStream.Read(buffer, len, 20);
+                            len = fileStream.Read(buffer, len, LogicFuncParItem.LENGTH);
                             _progress.ByteCount += len;
-                            if (len < 20)
+                            if (len < LogicFuncParItem.LENGTH)
                             {
                                 throw new InvalidDataException("Corrupt logic func item");
                             }
