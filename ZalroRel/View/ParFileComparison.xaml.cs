@@ -635,18 +635,18 @@ namespace ZalroRel.View
                     // Results from the second result family are checked only when the first cast
                     // failed. They are recorded the same way, and their rows are built with the
                     // flag set to false instead of true.
-                    IxbezaResults.YDiffResult diffYResult = e.UserState as IxbezaResults.YDiffResult;
+                    IxbezaResults.IxbezaDiffResult ixbezaDiffResult = e.UserState as IxbezaResults.IxbezaDiffResult;
 
-                    if (diffYResult != null)
+                    if (ixbezaDiffResult != null)
                     {
-                        this.DiffResults.Add(diffYResult);
+                        this.DiffResults.Add(ixbezaDiffResult);
 
                         // Обработка M1000NumericParItem
-                        if (diffYResult is IxbezaResults.NumericResult)
+                        if (ixbezaDiffResult is IxbezaResults.NumericResult)
                         {
                             // Unlike the branch above, there is no type guard, so a non-M1000 item
                             // on either side becomes null.
-                            var result = diffYResult as IxbezaResults.NumericResult;
+                            var result = ixbezaDiffResult as IxbezaResults.NumericResult;
                             var numigricItemLeft = result.Left as M1000NumericParItem;
                             var numigricItemRight = result.Right as M1000NumericParItem;
 
@@ -669,9 +669,9 @@ namespace ZalroRel.View
                         }
 
                         // Обработка M1000ListParItem
-                        else if (diffYResult is IxbezaResults.ListResult)
+                        else if (ixbezaDiffResult is IxbezaResults.ListResult)
                         {
-                            var result = diffYResult as IxbezaResults.ListResult;
+                            var result = ixbezaDiffResult as IxbezaResults.ListResult;
                             if (result.Left is M1000ListParItem || result.Right is M1000ListParItem)
                             {
                                 var listParItemLeft = result.Left as M1000ListParItem;
@@ -726,11 +726,11 @@ namespace ZalroRel.View
                         }
 
                         // Оработка DoesNotExistResult
-                        else if (diffYResult is IxbezaResults.DoesNotExistResult)
+                        else if (ixbezaDiffResult is IxbezaResults.DoesNotExistResult)
                         {
-                            var result = diffYResult as IxbezaResults.DoesNotExistResult;
-                            var itemLeft = ParItemFactory.Create(diffYResult.Left, this.DriveVersion);
-                            var itemRight = ParItemFactory.Create(diffYResult.Right, this.DriveVersion);
+                            var result = ixbezaDiffResult as IxbezaResults.DoesNotExistResult;
+                            var itemLeft = ParItemFactory.Create(ixbezaDiffResult.Left, this.DriveVersion);
+                            var itemRight = ParItemFactory.Create(ixbezaDiffResult.Right, this.DriveVersion);
 
                             itemLeft.IsDifferent = result.HasDifferences;
                             itemRight.IsDifferent = result.HasDifferences;

@@ -5,7 +5,7 @@ namespace ParLib.Compare.IxbezaResults
     /// <summary>
     /// Flags which side is missing; either side null sets both difference flags.
     /// </summary>
-    public class DoesNotExistResult : YDiffResult
+    public class DoesNotExistResult : IxbezaDiffResult
     {
         public bool IsLeftNull { get; set; }
         public bool IsRightNull { get; set; }

@@ -6,7 +6,7 @@ namespace ParLib.Compare.IxbezaResults
     /// <summary>
     /// Flags a difference when both sides exist but are of different runtime types.
     /// </summary>
-    public class IncompatibleTypesResult : YDiffResult
+    public class IncompatibleTypesResult : IxbezaDiffResult
     {
         public bool areValuesDifferent { get; set; }
         private LogicFuncParItem _SelectedItem;

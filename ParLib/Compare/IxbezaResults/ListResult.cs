@@ -7,7 +7,7 @@ namespace ParLib.Compare.IxbezaResults
     /// Compares M1000 list items; any other type on either side is treated as a type difference,
     /// and the name, value and position checks are skipped.
     /// </summary>
-    public class ListResult : YDiffResult
+    public class ListResult : IxbezaDiffResult
     {
         public bool IsNameDifferent { get; set; }
         public bool IsValueDifferent { get; set; }

@@ -6,7 +6,7 @@ namespace ParLib.Compare.IxbezaResults
     /// <summary>
     /// Compares M1000 numeric items, taking units into account.
     /// </summary>
-    public class NumericResult : YDiffResult
+    public class NumericResult : IxbezaDiffResult
     {
         public bool IsNameDifferent { get; set; }
         public bool IsValueDifferent { get; set; }

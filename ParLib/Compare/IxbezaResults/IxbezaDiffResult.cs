@@ -6,13 +6,13 @@ namespace ParLib.Compare.IxbezaResults
     /// Base for the Ixbeza results; the four argument constructor stores the units after both
     /// sides are set, then computes the flags again with them.
     /// </summary>
-    public abstract class YDiffResult : CompareParameters
+    public abstract class IxbezaDiffResult : CompareParameters
     {
-        public YDiffResult(ParItem left, ParItem right) : base(left, right)
+        public IxbezaDiffResult(ParItem left, ParItem right) : base(left, right)
         {
         }
 
-        public YDiffResult(ParItem left, ParItem right, UnitSelection leftUnits, UnitSelection rightUnits)
+        public IxbezaDiffResult(ParItem left, ParItem right, UnitSelection leftUnits, UnitSelection rightUnits)
             : this(left, right)
         {
             Initialize(leftUnits, rightUnits);
