@@ -270,8 +270,7 @@ namespace ParLib
                     ret[pos].Add(x.Key);
             }
 
-            var aliasfile = aliasMapFile;
-            using (var file = File.Create(aliasfile))
+            using (var file = File.Create(aliasMapFile))
             using (var sr = new StreamWriter(file))
             {
                 var ser = new JsonSerializer();

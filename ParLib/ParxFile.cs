@@ -35,9 +35,7 @@ namespace ParLib
         {
             // Always reports this assembly's version; the empty setter discards the value read
             // from a file.
-            get { var v = Assembly.GetExecutingAssembly().GetName().Version;
-                return string.Format(String.Format("{0}", v));
-            }
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
             set { }
         }
 
@@ -147,7 +145,7 @@ namespace ParLib
         {
             // Every concrete drive and item type must be listed here and in Deserialize, or the
             // serializer fails on it.
-            Type[] types = {typeof(ParxFile), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string),
+            Type[] types = {typeof(ParxFile), typeof(string),
                             typeof(Drive), typeof(Hpv600), typeof(Hpv900S1), typeof(Hpv900S2), typeof(Quattro), typeof(M1000), typeof(HPV1000),
                             typeof(List<ParItem>), typeof(NumericParItem), typeof(M1000NumericParItem), typeof(M1000ListParItem),
                             typeof(ListParItem), typeof(ListParItem.Position), typeof(LogicParItem), typeof(LogicConfParItem),
@@ -159,7 +157,7 @@ namespace ParLib
 
         public static ParxFile Deserialize(FileStream stream)
         {
-            Type[] types = {typeof(ParxFile), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string), typeof(string),
+            Type[] types = {typeof(ParxFile), typeof(string),
                             typeof(Drive), typeof(Hpv600), typeof(Hpv900S1), typeof(Hpv900S2), typeof(Quattro), typeof(M1000), typeof(HPV1000),
                             typeof(List<ParItem>), typeof(NumericParItem), typeof(M1000NumericParItem), typeof(M1000ListParItem),
                             typeof(ListParItem), typeof(ListParItem.Position), typeof(LogicParItem), typeof(LogicConfParItem),

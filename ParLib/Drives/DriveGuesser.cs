@@ -106,13 +106,13 @@ namespace ParLib.Drives
                             if (possibleBaudRate != startingBaudRate)
                                 toTry.Add(possibleBaudRate);
                         }
-                        foreach (int tryThisBaudRateFirst in toTry)
+                        foreach (int baudRate in toTry)
                         {
                             // The port must be closed before the rate can change; the read timeout
                             // is raised for the probe messages.
                             COMPort.Close();
                             COMPort.ReadTimeout = 535;
-                            COMPort.Reinitilize(baudRate: tryThisBaudRateFirst);
+                            COMPort.Reinitilize(baudRate: baudRate);
                             bool COMPortBusy1 = false;
                             if (!OpenPort(out COMPortBusy1))
                             {
@@ -126,9 +126,9 @@ namespace ParLib.Drives
                                     continue;
                                 }
                             }
-                            if (functionsToCallDependingOnBaudRate.ContainsKey(tryThisBaudRateFirst))
+                            if (functionsToCallDependingOnBaudRate.ContainsKey(baudRate))
                             {
-                                result = functionsToCallDependingOnBaudRate[tryThisBaudRateFirst]();
+                                result = functionsToCallDependingOnBaudRate[baudRate]();
                                 // A failed probe may leave the port in an unknown state, so it is
                                 // reopened with its default settings before the MemoBus read.
                                 if (result?.Item1 != true)
@@ -155,7 +155,7 @@ namespace ParLib.Drives
                                 result = getIxbezaVersion();
                                 // A drive found at a rate other than 115200 is told to switch its
                                 // baud rate.
-                                if (result?.Item1 == true && tryThisBaudRateFirst != 115200)
+                                if (result?.Item1 == true && baudRate != 115200)
                                 {
                                     COMPort.SetIxbezaDriveBaudRate();
                                 }

@@ -81,7 +81,7 @@ namespace ParLib.Items {
         {
             // Convert.ToInt64 rounds to the nearest integer, with halves going to even, so 12.345
             // × 100 gives 1234. The cast to int wraps if the value is out of range.
-            return (int)(System.Convert.ToInt64(update * scaleFactor)-(1)+(1));
+            return (int)System.Convert.ToInt64(update * scaleFactor);
         }
         
 
@@ -97,7 +97,7 @@ namespace ParLib.Items {
             }
             // If no decimal point (0) return raw value (1), else return value/factor
             int f = tempFractDigits > 0 ? (int)Math.Pow(10, tempFractDigits) : 1;
-            return ParLib.Items.NumericParItem.ApplyScaleFactor(value, f);
+            return ApplyScaleFactor(value, f);
         }
 
         /// <summary>

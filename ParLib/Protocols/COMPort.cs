@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
-using System.Web.Script.Serialization;
 
 namespace ParLib.Protocols
 {

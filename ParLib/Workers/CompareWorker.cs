@@ -443,7 +443,7 @@ namespace ParLib.Workers
 								// Range counts are taken only when the values differ. The left
 								// value is checked against the right drive's limits in the left
 								// file's units.
-								if (((NumericResult)result).HasDifferences)
+								if (result.HasDifferences)
 								{
 									// Any unit selection other than English, including NONE, uses
 									// the metric limits.
@@ -464,9 +464,6 @@ namespace ParLib.Workers
 								ListResult listResult = result as ListResult;
 								if (listResult != null)
 								{
-									ListParItem leftList = (ListParItem)item;
-									ListParItem rightList = (ListParItem)search;
-
 									// A value difference or a change in the position set counts as
 									// a list mismatch.
 									if (listResult.HasDifferences || listResult.ArePositionsDifferent)
@@ -477,8 +474,7 @@ namespace ParLib.Workers
 							}
 						}
 
-						// Reached with result unassigned only if every path above assigns it; both
-						// branches do. Skipped items never report progress.
+						// Both branches above assign result. Skipped items never report progress.
 						IncrementProgress(result);
 					}
 				}
@@ -559,18 +555,18 @@ namespace ParLib.Workers
 
             List<ParItem> leftLogicFunc = null;
             List<ParItem> leftLogicConf = null;
-            List<ParItem> rightLogicFunc = null;
+            List<ParItem> logicInputs = null;
 
             ParItem leftNullLogic = null;
 
             // Whichever side is the Quattro or 900S1 drive supplies the logic function and config
             // lists. The other side supplies list items whose names contain "Log" and "In". If
             // neither side is one of those drives, there are no logic inputs to compare.
-            if (leftFile.Drive is Quattro || LeftFile.Drive is Hpv900S1)
+            if (leftFile.Drive is Quattro || leftFile.Drive is Hpv900S1)
             {
                 leftLogicFunc = leftFile.Items.Where(u => u is LogicFuncParItem).ToList();
                 leftLogicConf = leftFile.Items.Where(u => u is LogicConfParItem).ToList();
-                rightLogicFunc = rightFile.Items.Where(u => u is ListParItem && u.Name.Contains("Log") && u.Name.Contains("In")).ToList();
+                logicInputs = rightFile.Items.Where(u => u is ListParItem && u.Name.Contains("Log") && u.Name.Contains("In")).ToList();
 
                 //NOW WE DO NOT HAVE LogicConf on 900s2
 
@@ -583,7 +579,7 @@ namespace ParLib.Workers
             {
                 leftLogicFunc = rightFile.Items.Where(u => u is LogicFuncParItem).ToList();
                 leftLogicConf = rightFile.Items.Where(u => u is LogicConfParItem).ToList();
-                rightLogicFunc = leftFile.Items.Where(u => u is ListParItem && u.Name.Contains("Log") && u.Name.Contains("In")).ToList();
+                logicInputs = leftFile.Items.Where(u => u is ListParItem && u.Name.Contains("Log") && u.Name.Contains("In")).ToList();
 
                 //NOW WE DO NOT HAVE LogicConf on 900s2
 
@@ -608,7 +604,7 @@ namespace ParLib.Workers
                 LogicFuncParItem leftLogicFunc_;
 
                 ParItem rightLogicItem = null;
-                foreach (ListParItem l in rightLogicFunc)
+                foreach (ListParItem l in logicInputs)
                 {
                     // Takes only the first digit in the name, e.g. a name with "12" yields "1".
                     // Any input name containing that digit matches, and the last match in the list
@@ -744,7 +740,7 @@ namespace ParLib.Workers
 
             foreach (ParItem item in leftFile.Items)
             {
-                YDiffResult result = null;
+                IxbezaDiffResult result = null;
                 // With no event args, cancellation only stops the loop, and the caller goes on as
                 // if the run finished.
                 if (this.CancellationPending)

@@ -118,7 +118,7 @@ namespace ParLib.Workers
 
 			var state = DetectState.HANDSHAKE;
 
-			var usb = new UploadDownload();
+			var parser = new UploadDownload();
 
 			var stopWatch = new Stopwatch();
 
@@ -168,7 +168,7 @@ namespace ParLib.Workers
 				// timeout checks responsive.
 				if (_queue.TryDequeue(out b))
 				{
-					UploadDownloadMessage rxMsg = usb.process(b);
+					UploadDownloadMessage rxMsg = parser.process(b);
 
 					if (rxMsg != null) // we got an actual message
 					{

@@ -130,14 +130,13 @@ namespace ParLib.Workers
 
 			if (foundIndex >= 0)
 			{
-				ListParItem newItem = item;
 				ParItem foundItem = Items[foundIndex];                         // grab the previously created item
 
 				// If the existing item with that name is not a list item, the new positions are
 				// dropped.
 				if (foundItem != null && foundItem is ListParItem)
 				{
-					((ListParItem)foundItem).Positions.AddRange(newItem.Positions);  // add new part of same item to previous item
+					((ListParItem)foundItem).Positions.AddRange(item.Positions);  // add new part of same item to previous item
 				}
 			}
 			else  // Item does not exist
@@ -160,7 +159,7 @@ namespace ParLib.Workers
 
 			var state = DownloadState.HANDSHAKE;
 
-			var usb = new UploadDownload();
+			var parser = new UploadDownload();
 
 			var pcNextItemSend = new PcNextItemSend();
 
@@ -176,7 +175,7 @@ namespace ParLib.Workers
 			COMPort.CleanBuffers();
 
 			// transmit a handshake and verify a good initial reply. If no reply there is no drive and we should return.
-			if (!COMPort.WriteReadJaltadex(new PcHandshake(), usb, out replyMsg))
+			if (!COMPort.WriteReadJaltadex(new PcHandshake(), parser, out replyMsg))
 			{
 				nextItemResponse = false;
 				_running = false;
@@ -191,7 +190,7 @@ namespace ParLib.Workers
 					switch (state)
 					{
 						case DownloadState.HANDSHAKE:
-							if (!COMPort.WriteReadJaltadex(new PcDownloadStart(), usb, out replyMsg))
+							if (!COMPort.WriteReadJaltadex(new PcDownloadStart(), parser, out replyMsg))
 							{
 								nextItemResponse = false;
 								_running = false;
@@ -212,7 +211,7 @@ namespace ParLib.Workers
 									// Raised to 2000 ms for the item loop. It is restored after
 									// the loop ends.
 									COMPort.ReadTimeout = 2000;   // some drives are slower responding to nextItem requests therefore allow more time for comm.
-									if (!COMPort.WriteReadJaltadex(pcNextItemSend, usb, out replyMsg))
+									if (!COMPort.WriteReadJaltadex(pcNextItemSend, parser, out replyMsg))
 									{
 										nextItemResponse = false;
 										_running = false;
@@ -256,7 +255,7 @@ namespace ParLib.Workers
 									}
 								}
 
-								if (!COMPort.WriteReadJaltadex(pcNextItemSend, usb, out replyMsg))
+								if (!COMPort.WriteReadJaltadex(pcNextItemSend, parser, out replyMsg))
 								{
 									nextItemResponse = false;
 									_running = false;
@@ -273,7 +272,7 @@ namespace ParLib.Workers
 									addPositionsToExistingListItemOrCreateNew((ListParItem)item);
 								}
 
-								if (!COMPort.WriteReadJaltadex(new PcDownloadContinue(), usb, out replyMsg))
+								if (!COMPort.WriteReadJaltadex(new PcDownloadContinue(), parser, out replyMsg))
 								{
 									nextItemResponse = false;
 									_running = false;
@@ -290,9 +289,9 @@ namespace ParLib.Workers
 							{
 								// A DriveHandshake is an ACK, so this reads the next reply without
 								// sending anything.
-								COMPort.ReadJaltadex(usb, out replyMsg);
+								COMPort.ReadJaltadex(parser, out replyMsg);
 							}
-							else if (!COMPort.WriteReadJaltadex(new PcNextItemResend(),usb, out replyMsg))
+							else if (!COMPort.WriteReadJaltadex(new PcNextItemResend(),parser, out replyMsg))
 							{
 								nextItemResponse = false;
 								_running = false;
@@ -339,7 +338,7 @@ namespace ParLib.Workers
 			listItem.SubMenuNo = 0; listItem.TypeNo = 0; listItem.Value = 0;
 			listItem.Name = "Firmware Version";
 			listItem.ShouldBeUploaded = false;
-			return (ParItem)listItem;
+			return listItem;
 		}
 
 

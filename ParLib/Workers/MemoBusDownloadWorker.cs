@@ -628,7 +628,7 @@ namespace ParLib.Workers
             // Count and CRC are set again on every attempt; they replace the earlier ones, so a
             // retry sends the same frame.
             message.appendCRC();
-            errorCode = default(Int32?);
+            errorCode = null;
             byte[] buffer;
             if (COMPort.WriteReadMemobus(message.Data, 0, message.Data.Length, message.ResponseLength, out buffer))
             {
@@ -649,7 +649,7 @@ namespace ParLib.Workers
                 // A 5-byte reply is taken as an error frame, and its third byte is the error code.
                 if (buffer.Length == 5)
                 {
-                    errorCode = (Int32)buffer[2];
+                    errorCode = buffer[2];
                 }
                 return false;
             }

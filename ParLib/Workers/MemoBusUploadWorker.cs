@@ -141,7 +141,6 @@ namespace ParLib.Workers
                 OpenWorker openX = new OpenWorker(source);
                 openX.Open_DoWork(null, null);
                 Drive = Drive ?? openX.ParxFile.Drive;
-                string x = openX.ParxFile._OriginalZalroRelVersion;
                 foreach (ParItem item in openX.ParxFile.Items)
                 {
                     queue.Enqueue(item);
@@ -385,10 +384,9 @@ namespace ParLib.Workers
                 string special = specials[i];
                 if (getParameterValueFromList( special, iter, out int val))
                 {
-                    int? regnum = iter[special];
                     // Assumes each special parameter has a register in the map; a null here
                     // throws.
-                    int regNum = regnum.Value;
+                    int regNum = iter[special].Value;
                     MemoBusUploadDownloadMessage readCurValueFromDriveMessage =
                         new ReadValueParam(regNum, 1);
                     bool success = true;
@@ -454,8 +452,7 @@ namespace ParLib.Workers
             {
                 if (getParameterValueFromList(val, iter, out int valNum))
                 {
-                    int? regnum = iter[val];
-                    int regNum = regnum.Value;
+                    int regNum = iter[val].Value;
                     WriteValue write = new WriteValue(regNum);
 
                     int error = TransmitSingleWrite(write, null, regNum, valNum,

@@ -49,10 +49,9 @@ namespace ParLib.Workers
                     }
                     else
                     {
-                        var h1 = ParxFile.Drive as Hpv900S2;
-                        if (h1 != null)
+                        var drive = ParxFile.Drive as Hpv900S2;
+                        if (drive != null)
                         {
-                            var drive = (Hpv900S2)h1;
                             // check if there was a version associated with the drive
                             if (drive.Version == "")
                             {

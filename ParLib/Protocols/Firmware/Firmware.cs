@@ -63,7 +63,7 @@ namespace ParLib.Protocols.Firmware
                     // in the low byte. A ':' frame's _msgId is just ':'.
                     if (c == (byte)'S')        //look for S
                     {
-                        _msgId = (byte)c << 8;
+                        _msgId = c << 8;
                         _state = State.COMMAND_CHAR;
                     }
                     else if (c == ':')       //look for :
@@ -112,8 +112,7 @@ namespace ParLib.Protocols.Firmware
                 case State.CHECKSUM_BYTE:
                     // This negates the running sum and then subtracts the received byte. The
                     // result shifted left by 8 is zero only when the sum of all bytes, including
-                    // the checksum byte, is 0 mod 256. That last point is a stated assumption
-                    // about the check.
+                    // the checksum byte, is 0 mod 256.
                     _checksum = (short)((_checksum ^ -1) + 1);      //two's compliment
                     _checksum -= c;                                 //which e.q to: mod((-checksum + c),256)
                     _checksum <<= 8;

@@ -126,9 +126,9 @@ namespace ParLib.Protocols.UploadDownload
         /// </summary>
         public void processDetail(Byte[] data, MemoBusUploadDownloadMessage message, M1000NumericParItem curItem)
         {
-            Byte[] returnResult = new Byte[14];
-            Buffer.BlockCopy(data, 8, returnResult, 0, 14);
-            BitArray holder = new BitArray(returnResult);
+            Byte[] descriptor = new Byte[14];
+            Buffer.BlockCopy(data, 8, descriptor, 0, 14);
+            BitArray holder = new BitArray(descriptor);
             if (data[6] == 0)
             {
                 //set the sign of the unit (positive or negative)
@@ -137,41 +137,41 @@ namespace ParLib.Protocols.UploadDownload
 
                 // Descriptor bytes 7 and 6 are passed in reversed order, so bit offset 6 falls in
                 // byte 7.
-                Byte[] decimalByte = new Byte[] { returnResult[7], returnResult[6] };
+                Byte[] decimalByte = new Byte[] { descriptor[7], descriptor[6] };
                 BitArray decArr = extractBits(decimalByte, 6, 4);
-                Byte[] displayByte = new Byte[] { returnResult[6] };
+                Byte[] displayByte = new Byte[] { descriptor[6] };
                 BitArray dispArr = extractBits(displayByte, 2, 4);
 
                 //after the unit value gathering and reorgainization process, 
                 //it is ready for converting.
-                Byte[] specByte = new byte[] { returnResult[8] };
+                Byte[] specByte = new byte[] { descriptor[8] };
                 // Seven bits starting at bit 1 of descriptor byte 8 give the unit code, range 0 to
                 // 127; remapping can raise it above that range.
                 BitArray unitSpecArr = extractBits(specByte, 1, 7);
-                Byte[] t = new Byte[1];
-                int[] t1 = new int[1];
-                int[] t2 = new int[1];
+                Byte[] unitCode = new Byte[1];
+                int[] decimalDigits = new int[1];
+                int[] displayDigits = new int[1];
 
                 // CopyTo packs bit 0 into the least significant bit, so the extracted bits become
                 // a plain small integer.
-                unitSpecArr.CopyTo(t, 0);
-                decArr.CopyTo(t1, 0);
-                dispArr.CopyTo(t2, 0);
-                Byte[] test = new Byte[3];  //we will fill this out if the unit can be found
+                unitSpecArr.CopyTo(unitCode, 0);
+                decArr.CopyTo(decimalDigits, 0);
+                dispArr.CopyTo(displayDigits, 0);
+                Byte[] unitFormat;  //we will fill this out if the unit can be found
                 //check to see if we need to manually remap the types.
                 if (UnitRemappingTable.ContainsKey(message.getRegister()))
                 {
-                    t = ReMapUnit(t, message);
+                    unitCode = ReMapUnit(unitCode, message);
                 }
                 // Codes missing from the table, such as 32, fall through to the single-space label
                 // below.
-                UnitLookupTable.TryGetValue(t[0], out test);
-                if (test != null)
+                UnitLookupTable.TryGetValue(unitCode[0], out unitFormat);
+                if (unitFormat != null)
                 {
                     // English and metric labels receive the same array, so the label does not
                     // change with the display system.
-                    curItem.EnglishFormat = test;
-                    curItem.MetricFormat = test;
+                    curItem.EnglishFormat = unitFormat;
+                    curItem.MetricFormat = unitFormat;
                 }
                 else
                 {
@@ -180,8 +180,8 @@ namespace ParLib.Protocols.UploadDownload
                     curItem.EnglishFormat = defaultEntry;
                     curItem.MetricFormat = defaultEntry;
                 }
-                curItem.decimalDigits = t1[0];
-                curItem.displayDigits = t2[0];
+                curItem.decimalDigits = decimalDigits[0];
+                curItem.displayDigits = displayDigits[0];
                 curItem.isMonitor = false;
             }
             else
@@ -220,9 +220,7 @@ namespace ParLib.Protocols.UploadDownload
             //base 100 bytes are always big endian so if we are running on an endian computer it must be flipped
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(byte_data);
-            int index;
-            index = BitConverter.ToInt16(byte_data, 0);
-            return index;
+            return BitConverter.ToInt16(byte_data, 0);
         }
 
         private int processInitResponse(Byte[] data, MemoBusUploadDownloadMessage message, M1000NumericParItem curItem)
@@ -405,8 +403,7 @@ namespace ParLib.Protocols.UploadDownload
             UnitLookupTable.Add(17, System.Text.Encoding.ASCII.GetBytes("V"));
             // Two raw bytes rather than ASCII text; they are stored as given and sent to the
             // display unchanged.
-            Byte[] newS = new Byte[] { 0xB5, 0x73 };
-            UnitLookupTable.Add(18, newS);
+            UnitLookupTable.Add(18, new Byte[] { 0xB5, 0x73 });
             UnitLookupTable.Add(19, System.Text.Encoding.ASCII.GetBytes("Min"));
             UnitLookupTable.Add(20, System.Text.Encoding.ASCII.GetBytes("Deg"));
             UnitLookupTable.Add(21, System.Text.Encoding.ASCII.GetBytes("W"));
@@ -414,10 +411,8 @@ namespace ParLib.Protocols.UploadDownload
             UnitLookupTable.Add(23, System.Text.Encoding.ASCII.GetBytes("MWH"));
             UnitLookupTable.Add(24, System.Text.Encoding.ASCII.GetBytes("10H"));
             UnitLookupTable.Add(25, System.Text.Encoding.ASCII.GetBytes("mH"));
-            Byte[] fString = new Byte[] { 0xB5, 0x46 };
-            Byte[] cString = new Byte[] { 0xB0, 0x43 };
-            UnitLookupTable.Add(26, fString);
-            UnitLookupTable.Add(27, cString);
+            UnitLookupTable.Add(26, new Byte[] { 0xB5, 0x46 });
+            UnitLookupTable.Add(27, new Byte[] { 0xB0, 0x43 });
             UnitLookupTable.Add(28, System.Text.Encoding.ASCII.GetBytes(" "));
             UnitLookupTable.Add(29, System.Text.Encoding.ASCII.GetBytes("HP"));
             UnitLookupTable.Add(30, System.Text.Encoding.ASCII.GetBytes("m/s"));

@@ -599,10 +599,10 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
                     var m = r.Match(paramText);
                     if (m.Success)
                     {
-                        int @group;
-                        int.TryParse(m.Groups[1].Value, out @group);
+                        int digit;
+                        int.TryParse(m.Groups[1].Value, out digit);
                         //subtract one as the older standard starts at 1
-                        paramText = string.Format("{0} {1}", setName, @group - 1);
+                        paramText = string.Format("{0} {1}", setName, digit - 1);
                     }
                 }
             }
@@ -612,7 +612,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
             // Other menus are indexed by menu and then submenu.
             foreach (JProperty parameter in menu == "U0" ? parameters[menu].First.First : parameters[menu][subMenu]) //for each parameter
                 if ((string)parameter["displayText"] == paramText)
-                    return ((JProperty)parameter).Name;
+                    return parameter.Name;
 
             return null;
         }

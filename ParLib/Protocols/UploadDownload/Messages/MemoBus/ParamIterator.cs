@@ -98,7 +98,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
 		public abstract string getMenuStringId(int menuNo = -1);
 
 		/// <summary>
-		/// This gets the YI ID for the current parameter being iterated
+		/// This gets the Ixbeza Interface Sub Menu ID for the current parameter being iterated
 		/// </summary>
 		public abstract string getSubMenuStringID(int menuNo = -1, int submenuNo = -1);
 
@@ -140,7 +140,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
 			// throws if no map entry shares the drive's first character.
 			var res = (string)sl.GetByIndex(0);
 			// The list is sorted by key, so the loop keeps the last entry not greater than the
-			// drive. With entries 1_260 and 1_266, drive 1_265 (key 12665... as written) resolves
+			// drive. With entries 1_260 and 1_266, drive 1_265 (key 1265) resolves
 			// by the same rule to the lower entry.
 			foreach(DictionaryEntry de in sl) {
 				if(driveN < (int)de.Key) {// Because dt is greater than lookup 'break' takes the prior index
@@ -172,7 +172,7 @@ namespace ParLib.Protocols.UploadDownload.Messages.MemoBus {
 								// character, then two more characters.
 								if(param_.Length == 5) {
 									// 33YJ = 42YJ = "B" + "YJ"
-									int res = int.Parse(string.Format("{0}{1}{2}{3}", (int)(param_[0] - 64), param_[1], param_[3], param_[4]));
+									int res = int.Parse(string.Format("{0}{1}{2}{3}", param_[0] - 64, param_[1], param_[3], param_[4]));
 									// The letter becomes its alphabet position ('A' is 1), so "B"
 									// + digit 3 + "YJ" gives the number built from "2", "3" and
 									// the last two characters.

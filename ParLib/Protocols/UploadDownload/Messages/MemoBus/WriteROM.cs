@@ -1,5 +1,3 @@
-using System.Web;
-
 namespace ParLib.Protocols.UploadDownload.Messages.MemoBus
 {
 	public class WriteROM : MemoBusUploadDownloadMessage

@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 
 namespace ParLib.Protocols.UploadDownload.Messages.MemoBus
 {
