@@ -1,15 +1,7 @@
-using System.IO.Ports;
-using System.Management;
-using ParLib.Protocols;
-
-
 namespace ZalroRel
 {
 	/// <summary>
 	/// Signature for serial-port detection events, carrying SerialPortDetectedEventArgs.
 	/// </summary>
 	public delegate void SerialPortDetectedHandler(object sender, SerialPortDetectedEventArgs e);
-
-
-
 }

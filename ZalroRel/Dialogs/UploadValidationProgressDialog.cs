@@ -7,7 +7,7 @@ using ParLib.Workers;
 namespace ZalroRel.Dialogs
 {
     /// <summary>
-    /// Interaction logic for UploadValidationProgressDialog.xaml
+    /// Progress dialog for comparing a file with the drive before an upload.
     /// </summary>
     public class UploadValidationProgressDialog : ProgressDialog
     {

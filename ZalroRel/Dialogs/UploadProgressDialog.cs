@@ -8,7 +8,7 @@ using ParLib.Workers;
 namespace ZalroRel.Dialogs
 {
     /// <summary>
-    /// Interaction logic for UploadProgressDialog.xaml
+    /// Progress dialog for uploading parameters to the drive.
     /// </summary>
     public class UploadProgressDialog : ProgressDialog
     {
