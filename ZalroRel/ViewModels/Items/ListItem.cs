@@ -68,22 +68,22 @@ namespace ZalroRel.ViewModels.Items {
                 HasDefault = false;
             }
             // The Model setter compared Value with the old default, because DefaultValue was set
-            // after Value. This line recolours using the final default. Palette 0 means unchanged
-            // and palette 3 means changed.
-            if (Value == DefaultValue) { SetColorPalette(0); } else { SetColorPalette(3); }
+            // after Value. This line recolours using the final default. PALETTE_DEFAULT means
+            // unchanged and PALETTE_CHANGED means changed.
+            if (Value == DefaultValue) { SetColorPalette(PALETTE_DEFAULT); } else { SetColorPalette(PALETTE_CHANGED); }
         }
 
         /// <summary>
         /// Runs synchronously on the UI thread, because the brushes are bound to WPF controls. A
-        /// disabled item always gets palette 2, whatever was asked for. When allowPalleteChanges is
-        /// false nothing is recoloured, not even the disabled grey.
+        /// disabled item always gets PALETTE_DISABLED, whatever was asked for. When
+        /// allowPalleteChanges is false nothing is recoloured, not even the disabled grey.
         /// </summary>
         public override void SetColorPalette(int palette) {
             Application.Current.Dispatcher.Invoke(new System.Action(() => {
-              if (!IsEnabled) { palette = 2; }
+              if (!IsEnabled) { palette = PALETTE_DISABLED; }
               if (allowPalleteChanges) {
                 switch (palette) {
-                  case 2:
+                  case PALETTE_DISABLED:
                     NameForeground = System.Windows.Media.Brushes.DarkGray;
                     NameBackground = System.Windows.Media.Brushes.LightGray;
                     ValueBackground = System.Windows.Media.Brushes.LightGray;
@@ -94,13 +94,13 @@ namespace ZalroRel.ViewModels.Items {
 
                   // Only the value cell is recoloured. The name and default cells keep whatever
                   // brushes they had before.
-                  case 3:
+                  case PALETTE_CHANGED:
                     ValueBackground = ChangedFromDriveDefaultBackground;
                     ValueForeground = ChangedFromDriveDefaultForeground;
                     break;
 
-                  // Any palette other than 2 or 3 restores the initial brushes, including the
-                  // "Other" ones, which no other case touches.
+                  // Any palette other than PALETTE_DISABLED or PALETTE_CHANGED restores the
+                  // initial brushes, including the "Other" ones, which no other case touches.
                   default:
                     NameForeground = _DefaultNameForeground;
                     NameBackground = _DefaultNameBackground;
@@ -278,8 +278,6 @@ namespace ZalroRel.ViewModels.Items {
                     DefaultValue = Value;
                     HasDefault = false;
                 }
-                int i = 0;
-                var positions = value.Positions;
                 Positions.Clear();
                 foreach (ListParItem.Position position in value.Positions) {
                     var p = new ListItemPosition(driveVersion, position);
@@ -289,7 +287,6 @@ namespace ZalroRel.ViewModels.Items {
                     // stays unset.
                     if (position.Value == Model.Value)
                         SelectedPosition = p;
-                    i++;
                 }
                 NotifyPropertyChanged("Model");
             }
@@ -342,7 +339,7 @@ namespace ZalroRel.ViewModels.Items {
                 _Value = value;
                 Model.Value = value;
                 IsModified = value != DefaultValue;
-                if (Value != DefaultValue) { SetColorPalette(3); } else { SetColorPalette(0); }
+                if (Value != DefaultValue) { SetColorPalette(PALETTE_CHANGED); } else { SetColorPalette(PALETTE_DEFAULT); }
                 NotifyPropertyChanged("Value");
             }
         }

@@ -712,14 +712,10 @@ namespace ZalroRel.ViewModels.Items
         bool formatValue = true;
         public bool FormatValue
         {
-            set { FormatValue3 = value;  }
-            get { return FormatValue3; }
+            set { formatValue = value;  }
+            get { return formatValue; }
             
         }
-        public bool FormatValue1 { set { FormatValue3 = value; } get { return FormatValue3; } }
-        public bool FormatValue2 { set { FormatValue3 = value; } get { return FormatValue3; } }
-        public bool FormatValue3 { set { formatValue = value;} get { return formatValue;} }
-        public bool FormatValue4 { set { formatValue = value; } get { return formatValue; } }
         /// <summary>
         /// Returns without changing any brush once palette changes have been locked.
         /// </summary>

@@ -37,7 +37,7 @@ namespace ZalroRel.ViewModels.Items
         public NullParItem(string DriveVersion) : base(DriveVersion)
         {
             Name = "Does not exist";
-            SetColorPalette(2);
+            SetColorPalette(PALETTE_DISABLED);
         }
     }
 
