@@ -162,18 +162,18 @@ namespace ZalroRel
             Copyright = copyrightAttribute.Copyright;
 
             // Get database versions
-            string targetM1000;
+            string m1000Hash;
             string m1000Version;
             JaltadexM1000JsonIterator.GetDBVersion("1",
-                                                   out targetM1000,
+                                                   out m1000Hash,
                                                    out m1000Version);
             M1000DBVersion = m1000Version;
-            string targetMr2;
-            string mr2Version;
+            string hpv1000Hash;
+            string hpv1000Version;
             JaltadexM1000JsonIterator.GetDBVersion("2",
-                                                   out targetMr2,
-                                                   out mr2Version);
-            HPV1000DBVersion = mr2Version;
+                                                   out hpv1000Hash,
+                                                   out hpv1000Version);
+            HPV1000DBVersion = hpv1000Version;
 
             // The named hyperlinks exist only after this call. Website and Elevator must therefore
             // be set after construction, or their setters dereference null.

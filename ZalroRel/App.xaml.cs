@@ -17,8 +17,6 @@ namespace ZalroRel {
 
         private void Application_Startup(object sender, StartupEventArgs e) {
 
-            Version version = Assembly.GetExecutingAssembly().GetName().Version;
-
             Trace.AutoFlush = true;
 
             MainWindow mainWindow = new MainWindow();

@@ -107,14 +107,14 @@ namespace ZalroRel {
         /// extension, and existing files prompt before overwrite.
         /// </summary>
         public static SaveFileDialog createParSaveFileDialog(string title) {
-            SaveFileDialog SaveFileDialog = new SaveFileDialog();
-            SaveFileDialog.Title = title;
-            SaveFileDialog.Filter = FILTER_PARX;
-            SaveFileDialog.AddExtension = true;
-            SaveFileDialog.DefaultExt = ".parx";
-            SaveFileDialog.OverwritePrompt = true;
+            SaveFileDialog dlg = new SaveFileDialog();
+            dlg.Title = title;
+            dlg.Filter = FILTER_PARX;
+            dlg.AddExtension = true;
+            dlg.DefaultExt = ".parx";
+            dlg.OverwritePrompt = true;
 
-            return SaveFileDialog;
+            return dlg;
         }
     }
 }

@@ -126,7 +126,7 @@ namespace ZalroRel
 
             AllowAutoConnect = true;
 
-            LoadRecentFilesFiles();
+            LoadRecentFilesFile();
         }
 
         private void OpenedParFiles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -276,10 +276,10 @@ namespace ZalroRel
 
         private void SelectedDrive_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var port = sender as DriveView;
-            if (port.IsSelected)
+            var drive = sender as DriveView;
+            if (drive.IsSelected)
             {
-                SelectedDrive = port;
+                SelectedDrive = drive;
             }
         }
         private void PopulateDrives()
@@ -1051,10 +1051,10 @@ namespace ZalroRel
             // The port is closed before detection, so the guesser can open it again.
             EnableNetworkUICapabilities(false);
             COMPort.Close();
-            ConnectToDrive(() => DownloadButton_Click(), null, false);
+            ConnectToDrive(() => DownloadFromDrive(), null, false);
         }
 
-        private bool DownloadButton_Click()
+        private bool DownloadFromDrive()
         {
             // Drives in programming mode cannot exchange parameters. Returning true lets
             // ConnectToDrive close the port.
@@ -1133,10 +1133,10 @@ namespace ZalroRel
         {
             EnableNetworkUICapabilities(false);
             COMPort.Close();
-            ConnectToDrive(() => UploadButton_Click(), null, false);
+            ConnectToDrive(() => UploadFileToDrive(), null, false);
         }
 
-        private bool UploadButton_Click()
+        private bool UploadFileToDrive()
         {
             if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
@@ -1220,10 +1220,10 @@ namespace ZalroRel
         {
             EnableNetworkUICapabilities(false);
             COMPort.Close();
-            ConnectToDrive(() => UploadCurrentButton_Click(), null, false);
+            ConnectToDrive(() => UploadCurrentToDrive(), null, false);
         }
 
-        private bool UploadCurrentButton_Click()
+        private bool UploadCurrentToDrive()
         {
             if ((currentDriveType & EDriveType.QUATTRO_IN_PROGRAMMING_MODE) == EDriveType.QUATTRO_IN_PROGRAMMING_MODE || (currentDriveType & EDriveType.HPV_IN_PROGRAMMING_MODE) == EDriveType.HPV_IN_PROGRAMMING_MODE)
             {
@@ -1691,7 +1691,7 @@ namespace ZalroRel
             }
         }
 
-        private void LoadRecentFilesFiles()
+        private void LoadRecentFilesFile()
         {
             if (File.Exists(RecentFilesLocation))
             {
@@ -1834,7 +1834,6 @@ namespace ZalroRel
             foreach (ClosableTab tab in Tabs.Items)
             {
                 var usercontrol = tab.Content as UserControl;
-                var header = tab.Header;
                 if (usercontrol != null && usercontrol.Content is ParFileViewModel)
                 {
                     (usercontrol.Content as ParFileViewModel).ParFile.Close();
@@ -1974,12 +1973,12 @@ namespace ZalroRel
                     {
                         this.PortSelectButton.IsEnabled = true;
                     }));
-                    UpldateNetworkingInformation();
+                    UpdateNetworkingInformation();
                     NotifyPropertyChanged("SelectedPort");
                 }
                 else
                 {
-                    UpldateNetworkingInformation();
+                    UpdateNetworkingInformation();
                     NotifyPropertyChanged("SelectedPort");
                 }
             }
@@ -1990,11 +1989,10 @@ namespace ZalroRel
         private void ConnectToDrive(Func<bool> detected = null, Action noDrive = null, bool ResetCurrentInfo = true)
         {
             connectingToDrive = true;
-            UpldateNetworkingInformation();
+            UpdateNetworkingInformation();
 
             count++;
 
-            RotateTransform r = new RotateTransform(35);
             bool shouldClosePort = true;
 
             if (ResetCurrentInfo)
@@ -2023,8 +2021,8 @@ namespace ZalroRel
                         try
                         {
                             this.PortSelectButton.IsEnabled = true;
-                            // Unknown returns early; the finally block still runs and closes the
-                            // port. UnknownComError skips the detected action, and shouldClosePort
+                            // NONE returns early; the finally block still runs and closes the
+                            // port. COMM_ERROR skips the detected action, and shouldClosePort
                             // stays true.
                             if (driveType == EDriveType.NONE)
                             {
@@ -2054,7 +2052,7 @@ namespace ZalroRel
                     // Cleared only after the UI work, so the networking buttons stay disabled
                     // while the detected action and its dialogs run.
                     connectingToDrive = false;
-                    UpldateNetworkingInformation();
+                    UpdateNetworkingInformation();
                 });
                 guesser.RunWorkerAsync();
             }
@@ -2066,7 +2064,7 @@ namespace ZalroRel
 
                 EnableNetworkUICapabilities(true);
 
-                UpldateNetworkingInformation();
+                UpdateNetworkingInformation();
             }
         }
 
@@ -2232,7 +2230,7 @@ namespace ZalroRel
             }
         }
 
-        private void UpldateNetworkingInformation()
+        private void UpdateNetworkingInformation()
         {
             NotifyPropertyChanged("SelectedPort");
             NotifyPropertyChanged("AllowNetworkingDownload");
@@ -2547,41 +2545,40 @@ namespace ZalroRel
             }
         }
 
-        //Actually do the comparison here
         private void CompareTabClicked(string filename)
         {
 
-            string leftPath = "";
+            string chosenPath = "";
             // Menu entries carry the display name, which may be a trailing part of the path such
             // as "b\f.par". The first map key that contains it is taken as the file's full path.
             foreach (var _path in OpenedParFilesMap.Keys)
             {
                 if (_path.Contains(filename))
                 {
-                    leftPath = _path;
+                    chosenPath = _path;
                     break;
                 }
             }
 
-            // If no key matched, leftPath stays empty and the dictionary lookup throws
+            // If no key matched, chosenPath stays empty and the dictionary lookup throws
             // KeyNotFoundException.
-            ParFile left_file = OpenedParFilesMap[leftPath];
-            ParFile right_file = null;
+            ParFile chosenFile = OpenedParFilesMap[chosenPath];
+            ParFile currentFile = null;
             if (this.Tabs.SelectedItem is ClosableTab)
             {
                 ClosableTab tab = this.Tabs.SelectedItem as ClosableTab;
                 if (tab.Content is UserControl && (tab.Content as UserControl).Content is ParFileViewModel)
                 {
-                    right_file = ((tab.Content as UserControl).Content as ParFileViewModel).ParFile;
+                    currentFile = ((tab.Content as UserControl).Content as ParFileViewModel).ParFile;
                 }
             }
 
-            if (right_file == null || left_file == null)
+            if (currentFile == null || chosenFile == null)
             {
                 return;
             }
 
-            if ((right_file.Drive.IsIxbeza || left_file.Drive.IsIxbeza) && !right_file.Drive.CompareDriveType(left_file.Drive))
+            if ((currentFile.Drive.IsIxbeza || chosenFile.Drive.IsIxbeza) && !currentFile.Drive.CompareDriveType(chosenFile.Drive))
             {
                 MessageBox.Show("ZalroRel does not support comparing HPV1000 or M1000 with other drive types");
                 return;
@@ -2589,7 +2586,7 @@ namespace ZalroRel
 
             // The selected tab is passed as the left file and the chosen menu entry as the right,
             // so the current file always sits on the left of the comparison.
-            DoCompare(right_file, left_file);
+            DoCompare(currentFile, chosenFile);
         }
 
         private void RemoveFromOpenedParFileList(ParFile par)
@@ -2642,8 +2639,6 @@ namespace ZalroRel
         {
             if (IsCurrentTabParameterFile)
             {
-                var vm = (this.Tabs.SelectedContent as UserControl).Content as ParFileViewModel;
-                var left_file = vm.ParFile;
                 DownloadTempFile(tempFile =>
                 {
                     ParFile file = new ParFile(tempFile);
@@ -2689,7 +2684,7 @@ namespace ZalroRel
             ConnectToDrive(() => UploadFirmware(), null, false);
         }
 
-        private void ClosePortAndEnableFirmwareButtons(SerialPort port)
+        private void DisposePort(SerialPort port)
         {
             port.Dispose();
         }
@@ -2754,13 +2749,13 @@ namespace ZalroRel
                             }));
                             break;
                         default:
-                            ClosePortAndEnableFirmwareButtons(port);
+                            DisposePort(port);
                             break;
                     }
                 }
                 else
                 {
-                    ClosePortAndEnableFirmwareButtons(port);
+                    DisposePort(port);
                 }
             }
             finally

@@ -154,14 +154,14 @@ namespace ZalroRel.Dialogs
         {
             this.Summary = string.Format("Parameters: {0} Bytes: {1}", (e.UserState as DownloadWorker.DownloadProgress).ParameterCount, (e.UserState as DownloadWorker.DownloadProgress).ByteCount);
             // Bytes over elapsed seconds; 4800 bytes after 3 s gives 1,600.0 b/s.
-            double bytesPerSecond = (double)((e.UserState as DownloadWorker.DownloadProgress).ByteCount / (_stopWatch.ElapsedMilliseconds / 1000d));
+            double bytesPerSecond = (e.UserState as DownloadWorker.DownloadProgress).ByteCount / (_stopWatch.ElapsedMilliseconds / 1000d);
             this.Total = string.Format("{0} bytes", (e.UserState as DownloadWorker.DownloadProgress).ByteCount);
             this.Speed = string.Format("{0} b/s", bytesPerSecond.ToString("N1"));
             int etc = 0;
             if (totalToDownload > 0)
             {
                 // Elapsed seconds per parameter so far; 30 s over 60 parameters gives 0.5.
-                double secondsPerParameter = (double)(_stopWatch.ElapsedMilliseconds / 1000d) / (e.UserState as DownloadWorker.DownloadProgress).ParameterCount;
+                double secondsPerParameter = _stopWatch.ElapsedMilliseconds / 1000d / (e.UserState as DownloadWorker.DownloadProgress).ParameterCount;
                 int parametersToGo = totalToDownload - (int)(e.UserState as DownloadWorker.DownloadProgress).ParameterCount;
 
                 //=seconds to go remaining

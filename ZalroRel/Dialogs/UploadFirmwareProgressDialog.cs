@@ -10,7 +10,7 @@ using ParLib.Workers;
 namespace ZalroRel.Dialogs
 {
     /// <summary>
-    /// Interaction logic for UploadFirmwareProgressDialog.xaml
+    /// Progress dialog for uploading firmware to the drive.
     /// </summary>
     public class UploadFirmwareProgressDialog : ProgressDialog
     {
@@ -85,9 +85,7 @@ namespace ZalroRel.Dialogs
 
             // Integer division truncates. For example, 5030 records left at 50 per second gives
             // 100 s.
-            long result = uploadSize / uploaded;
-
-            SecondsRemaining = result;
+            SecondsRemaining = uploadSize / uploaded;
 
             // The countdown moves to a new estimate when that estimate is lower, or once the
             // countdown has dropped below 30 s. For example, a countdown of 120 with a new

@@ -6,10 +6,10 @@ namespace ZalroRel.View
 {
     class ClosableTab : TabItem
     {
-        public ClosableTab(ContentControl content, string ClosableHeader) : this ()
+        public ClosableTab(ContentControl content, string title) : this ()
         {
             this.Content = content;
-            ((ClosableHeader)this.Header).Title = ClosableHeader;
+            ((ClosableHeader)this.Header).Title = title;
         }
 
         public ClosableTab ()

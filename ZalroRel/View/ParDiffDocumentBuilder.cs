@@ -381,11 +381,8 @@ namespace ZalroRel.View
             // This is a fallback for values that match no logic function. ToList()[0] throws if
             // either file has no item whose name contains "NO FUNCTION", and this also needs both
             // files to have been given to the constructor.
-            LogicFuncParItem lItem = LeftLogicFuncItems.Where(u => u.Name.Contains("NO FUNCTION")).ToList()[0];
-            LogicFuncParItem rItem = RightLogicFuncItems.Where(u => u.Name.Contains("NO FUNCTION")).ToList()[0];
-
-            LogicFuncParItem left = lItem;
-            LogicFuncParItem right = rItem;
+            LogicFuncParItem left = LeftLogicFuncItems.Where(u => u.Name.Contains("NO FUNCTION")).ToList()[0];
+            LogicFuncParItem right = RightLogicFuncItems.Where(u => u.Name.Contains("NO FUNCTION")).ToList()[0];
 
             // No break, so when several items share the value, the last match is used. Because of
             // the fallback, left and right are never null here, and the "Unknown" text below is

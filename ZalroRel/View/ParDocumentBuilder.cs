@@ -58,7 +58,7 @@ namespace ZalroRel.View
                 // group named after itself.
                 if (node.Name == "U0 Utility")
                 {
-                    List<TreeNodeViewModel> subMenues = node.Children.Cast<TreeNodeViewModel>().ToList();
+                    List<TreeNodeViewModel> subMenues = node.Children.ToList();
                     List<ParItem> values = new List<ParItem>();
                     foreach (TreeNodeViewModel subMenu in subMenues)
                     {
@@ -76,7 +76,7 @@ namespace ZalroRel.View
                     // parameters listed in that group's table.
                     foreach (TreeNodeViewModel subnode in node.Children)
                     {
-                        List<TreeNodeViewModel> subMenues = subnode.Children.Cast<TreeNodeViewModel>().ToList();
+                        List<TreeNodeViewModel> subMenues = subnode.Children.ToList();
                         List<ParItem> values = new List<ParItem>();
                         foreach (TreeNodeViewModel subMenu in subMenues)
                         {
@@ -129,7 +129,7 @@ namespace ZalroRel.View
                 }
                 foreach (TreeNodeViewModel subnode in node.Children)
                 {
-                    List<TreeNodeViewModel> subMenues = subnode.Children.Cast<TreeNodeViewModel>().ToList();
+                    List<TreeNodeViewModel> subMenues = subnode.Children.ToList();
                     List<ParItem> values = new List<ParItem>();
                     foreach(TreeNodeViewModel subMenu in subMenues)
                     {
@@ -265,7 +265,7 @@ namespace ZalroRel.View
         /// </summary>
         public static Span BuildValue(LogicItem item) {
             return new Span() { Inlines = {
-                new Run(item.SelectedPosition.Name.ToString().Trim())
+                new Run(item.SelectedPosition.Name.Trim())
             }
             };
         }

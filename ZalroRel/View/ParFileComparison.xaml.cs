@@ -234,7 +234,7 @@ namespace ZalroRel.View
         /// Both files must be set, or an InvalidOperationException is thrown. Each file's drive and
         /// items are wrapped in a ParxFile for the worker.
         /// </summary>
-        public void Compare(bool FirmwareVersionPositionString = false)
+        public void Compare(bool compareFirmwareWithPositionString = false)
         {
             if (LeftParFile == null)
             {
@@ -250,11 +250,11 @@ namespace ZalroRel.View
                 rightFile = new ParxFile() { Drive = RightParFile.Drive, Items = RightParFile.Items };
 
             // The worker is created once and then reused with new inputs and the new
-            // FirmwareVersionPositionString flag. Progress and completion handlers are attached
-            // only on creation, so repeated comparisons do not subscribe twice.
+            // compareFirmwareWithPositionString flag. Progress and completion handlers are
+            // attached only on creation, so repeated comparisons do not subscribe twice.
             if (_Worker == null)
             {
-                _Worker = new CompareWorker(leftFile, rightFile, FirmwareVersionPositionString);
+                _Worker = new CompareWorker(leftFile, rightFile, compareFirmwareWithPositionString);
 
                 _Worker.ProgressChanged += callback_Worker_ProgressChanged;
                 _Worker.RunWorkerCompleted += callback_Worker_RunWorkerCompleted;
@@ -263,7 +263,7 @@ namespace ZalroRel.View
             {
                 _Worker.LeftFile = leftFile;
                 _Worker.RightFile = rightFile;
-                _Worker.CompareFirmwareWithPositionString = FirmwareVersionPositionString;
+                _Worker.CompareFirmwareWithPositionString = compareFirmwareWithPositionString;
             }
 
             // Rows and results from an earlier run are cleared, so each run shows only its own.
@@ -304,7 +304,6 @@ namespace ZalroRel.View
                     // The result is recorded even when no row is produced for it below.
                     this.DiffResults.Add(diffResult);
 
-                    // Обработка NumericParItem
                     if (diffResult is NumericResult)
                     {
                         var result = diffResult as NumericResult;
@@ -312,11 +311,11 @@ namespace ZalroRel.View
                         // and NumericItem receives null.
                         if (result.Left is NumericParItem || result.Right is NumericParItem)
                         {
-                            var numigricItemLeft = result.Left as NumericParItem;
-                            var numigricItemRight = result.Right as NumericParItem;
+                            var numericParItemLeft = result.Left as NumericParItem;
+                            var numericParItemRight = result.Right as NumericParItem;
 
-                            var itemLeft = new NumericItem(this.DriveVersion, numigricItemLeft, result.LeftUnits, true);
-                            var itemRight = new NumericItem(this.DriveVersion, numigricItemRight, result.RightUnits, true);
+                            var itemLeft = new NumericItem(this.DriveVersion, numericParItemLeft, result.LeftUnits, true);
+                            var itemRight = new NumericItem(this.DriveVersion, numericParItemRight, result.RightUnits, true);
 
                             itemLeft.IsReadOnly = true;
                             itemRight.IsReadOnly = true;
@@ -344,10 +343,10 @@ namespace ZalroRel.View
                             itemLeft.IsEnabled = false;
                             itemRight.IsEnabled = false;
 
-                            // Palette 0 is set before the difference colors, so the error brushes
-                            // set below override it.
-                            itemLeft.SetColorPalette(0);
-                            itemRight.SetColorPalette(0);
+                            // PALETTE_DEFAULT is set before the difference colors, so the error
+                            // brushes set below override it.
+                            itemLeft.SetColorPalette(ListItem.PALETTE_DEFAULT);
+                            itemRight.SetColorPalette(ListItem.PALETTE_DEFAULT);
 
                             if (result.IsNameDifferent)
                             {
@@ -480,8 +479,8 @@ namespace ZalroRel.View
                             itemLeft.IsEnabled = false;
                             itemRight.IsEnabled = false;
 
-                            itemLeft.SetColorPalette(0);
-                            itemRight.SetColorPalette(0);
+                            itemLeft.SetColorPalette(LogicConfItem.PALETTE_DEFAULT);
+                            itemRight.SetColorPalette(LogicConfItem.PALETTE_DEFAULT);
 
                             if (result.IsNameDifferent)
                             {
@@ -641,17 +640,16 @@ namespace ZalroRel.View
                     {
                         this.DiffResults.Add(ixbezaDiffResult);
 
-                        // Обработка M1000NumericParItem
                         if (ixbezaDiffResult is IxbezaResults.NumericResult)
                         {
                             // Unlike the branch above, there is no type guard, so a non-M1000 item
                             // on either side becomes null.
                             var result = ixbezaDiffResult as IxbezaResults.NumericResult;
-                            var numigricItemLeft = result.Left as M1000NumericParItem;
-                            var numigricItemRight = result.Right as M1000NumericParItem;
+                            var numericParItemLeft = result.Left as M1000NumericParItem;
+                            var numericParItemRight = result.Right as M1000NumericParItem;
 
-                            var itemLeft = new NumericItem(this.DriveVersion, numigricItemLeft, result.LeftUnits, false);
-                            var itemRight = new NumericItem(this.DriveVersion, numigricItemRight, result.RightUnits, false);
+                            var itemLeft = new NumericItem(this.DriveVersion, numericParItemLeft, result.LeftUnits, false);
+                            var itemRight = new NumericItem(this.DriveVersion, numericParItemRight, result.RightUnits, false);
 
                             itemLeft.IsReadOnly = true;
                             itemRight.IsReadOnly = true;
@@ -668,7 +666,6 @@ namespace ZalroRel.View
                             return;
                         }
 
-                        // Обработка M1000ListParItem
                         else if (ixbezaDiffResult is IxbezaResults.ListResult)
                         {
                             var result = ixbezaDiffResult as IxbezaResults.ListResult;
@@ -682,8 +679,8 @@ namespace ZalroRel.View
                                 itemLeft.IsEnabled = false;
                                 itemRight.IsEnabled = false;
 
-                                itemLeft.SetColorPalette(0);
-                                itemRight.SetColorPalette(0);
+                                itemLeft.SetColorPalette(ListItem.PALETTE_DEFAULT);
+                                itemRight.SetColorPalette(ListItem.PALETTE_DEFAULT);
 
                                 if (result.IsNameDifferent)
                                 {
@@ -725,7 +722,6 @@ namespace ZalroRel.View
                             }
                         }
 
-                        // Оработка DoesNotExistResult
                         else if (ixbezaDiffResult is IxbezaResults.DoesNotExistResult)
                         {
                             var result = ixbezaDiffResult as IxbezaResults.DoesNotExistResult;

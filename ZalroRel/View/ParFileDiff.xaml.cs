@@ -432,9 +432,9 @@ namespace ZalroRel.View
                 }
                 else if (diff is DoesNotExistResult)
                 {
-                    var leftNumericItem = ParItemFactory.Create(diff.Left, this.DriveVersion);
-                    var rightNumericItem = ParItemFactory.Create(diff.Right, this.DriveVersion);
-                    compareItem = new SideBySideComparison(leftNumericItem, rightNumericItem);
+                    var leftItem = ParItemFactory.Create(diff.Left, this.DriveVersion);
+                    var rightItem = ParItemFactory.Create(diff.Right, this.DriveVersion);
+                    compareItem = new SideBySideComparison(leftItem, rightItem);
                 }
 
                 // Results of any other type, or with neither side of the expected type, produce no
@@ -453,7 +453,7 @@ namespace ZalroRel.View
                 var parent = sender as FileSelectionControl;
                 // The path is taken from the text box rather than from the control's Path
                 // property.
-                var parfile = this.openParFileOrDisplayErrorMessage(((TextBox)parent.PathTextBox).Text);
+                var parfile = this.openParFileOrDisplayErrorMessage(parent.PathTextBox.Text);
                 if (parfile == null)
                 {
                     return;
@@ -468,7 +468,7 @@ namespace ZalroRel.View
             if (sender is FileSelectionControl)
             {
                 var parent = sender as FileSelectionControl;
-                var parfile = this.openParFileOrDisplayErrorMessage(((System.Windows.Controls.TextBox)parent.PathTextBox).Text);
+                var parfile = this.openParFileOrDisplayErrorMessage(parent.PathTextBox.Text);
                 if (parfile == null)
                 {
                     return;

@@ -275,7 +275,7 @@ namespace ZalroRel.ViewModels
                 var t = par as LogicFuncParItem;
                 if (par is LogicFuncParItem)
                 {
-                    var item = new LogicFuncItem(Drive.Version, (LogicFuncParItem)t);
+                    var item = new LogicFuncItem(Drive.Version, t);
                     LogicFuncs.Add(item);
                     if (item.Name == "NO FUNCTION")
                     {
@@ -547,7 +547,7 @@ namespace ZalroRel.ViewModels
                 return;
             }
             var exeVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            var version = string.Format($"{exeVersion}", new object[0]);
+            var version = $"{exeVersion}";
 
             // Items is saved, not Parameters, so edits reach disk only through the underlying
             // ParLib items.

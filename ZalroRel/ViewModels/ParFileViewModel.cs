@@ -63,9 +63,7 @@ namespace ZalroRel.ViewModels
                     Roots = new List<TreeNodeViewModel>(new []{rootViewModel});
                 }
 
-                MenuView menu = new MenuView(Roots);
-
-                Menu = menu;
+                Menu = new MenuView(Roots);
                 Parameters = new ParItemListViewModel(value.Parameters, ParFile.Drive, ParFile.Drive is ParLib.Drives.HPV1000 && !allowHPV1000StandardMenu);
                 Menu.ListModel = Parameters;
                 Menu.PropertyChanged += FilterTextChanged;

@@ -74,7 +74,7 @@ namespace ParLib.Tests
             return result;
         }
 
-        // MainWindow.DownloadButton_Click for an M1000: the detected version is the drive's.
+        // MainWindow.DownloadFromDrive for an M1000: the detected version is the drive's.
         private MemoBusDownloadWorker DownloadM1000()
         {
             var (type, version) = Detect();

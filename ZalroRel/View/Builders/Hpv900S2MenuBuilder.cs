@@ -19,7 +19,7 @@ namespace ZalroRel.View.Builders
         /// </summary>
         protected override string GetRootNodeName(Drive drive)
         {
-            string tdv = "{0}";
+            string rootFormat = "{0}";
             string name = "HPV900S2";
             string version = "";
             if (Drive != null)
@@ -29,13 +29,13 @@ namespace ZalroRel.View.Builders
                 {
                     return "S2 " + s2Drive.ReleaseTypeString + " (" + s2Drive.FormatedVersion + ")";
                 }else{ 
-                    tdv = String.IsNullOrEmpty(Drive.TreeDisplayVersion) ? "{0}" : "{0} ({1})";
+                    rootFormat = String.IsNullOrEmpty(Drive.TreeDisplayVersion) ? "{0}" : "{0} ({1})";
                     name = String.Format("{0} {1}", Drive.GetType().Name, Drive.Name);
                     version = Drive.TreeDisplayVersion;
                 }
 
             }
-            return  String.Format(tdv, name, version);
+            return  String.Format(rootFormat, name, version);
         }
 
 

@@ -41,17 +41,17 @@ namespace ZalroRel.Resources.DataTemplates.ParTable
                 //Check for negative case
                 else if(e.Text == "-")
                 {
-                    int iteratorCount = textBox.CaretIndex;
+                    int caretIndex = textBox.CaretIndex;
                     if (textBox.Text.Contains("-"))
                     {
                         textBox.Text = textBox.Text.Length > 1 ? textBox.Text.Substring(1) : "";
 
-                        textBox.CaretIndex = iteratorCount >= 1 ? iteratorCount - 1 : 0;
+                        textBox.CaretIndex = caretIndex >= 1 ? caretIndex - 1 : 0;
                     }
                     else
                     {
                         textBox.Text = "-" + textBox.Text;                    
-                        textBox.CaretIndex = iteratorCount+1 <= textBox.Text.Length ? iteratorCount+1 : textBox.Text.Length;
+                        textBox.CaretIndex = caretIndex+1 <= textBox.Text.Length ? caretIndex+1 : textBox.Text.Length;
                     }
                     e.Handled = true;
                 }
@@ -86,7 +86,7 @@ namespace ZalroRel.Resources.DataTemplates.ParTable
                 TextBox textBox = sender as TextBox;
                 if (textBox != null && !textBox.IsReadOnly)
                 {
-                    textBox.Text = textBox.Text + (char) '\u001A';
+                    textBox.Text = textBox.Text + '\u001A';
                 }
             }            
         }
