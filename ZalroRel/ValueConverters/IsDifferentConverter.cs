@@ -8,10 +8,10 @@ namespace ZalroRel.ValueConverters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // value is bool
-            bool value2 = (bool)value;
+            bool isDifferent = (bool)value;
             // Returns colour names as strings, so the binding target has to convert them to a
             // brush.
-            if (!value2)
+            if (!isDifferent)
             {
                 return "Black";
             }
