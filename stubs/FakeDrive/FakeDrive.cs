@@ -98,8 +98,10 @@ public partial class FakeDrive
             {
                 byte[] frame = request.ToArray();
                 request.Clear();
-                // Bytes sent at another rate are garbage to a real drive: ignored.
-                if (requestSpeed == BaudRate)
+                // Bytes sent at another rate are garbage to a real drive: ignored. The PC reopens
+                // the port at 115200 right after writing the baud switch, so the rate read for it
+                // may already be the new one; it is only ever sent at the rate just answered.
+                if (requestSpeed == BaudRate || IsBaudSwitch(frame))
                 {
                     byte[] reply;
                     lock (sync)

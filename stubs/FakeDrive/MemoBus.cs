@@ -56,16 +56,25 @@ public partial class FakeDrive
 
     private static ushort Word(string s) => unchecked((ushort)int.Parse(s, CultureInfo.InvariantCulture));
 
-    private byte[] AnswerMemoBus(byte[] chunk)
+    /// <summary>
+    /// The frame is the CRC-valid tail starting at an address byte; leading noise such as the
+    /// 00 00 sent after each open is skipped. Null if there is none.
+    /// </summary>
+    private static byte[] Frame(byte[] chunk)
     {
-        // The frame is the CRC-valid tail starting at an address byte; leading noise such as the
-        // 00 00 sent after each open is skipped.
-        byte[] f = null;
-        for (int i = 0; i + 6 <= chunk.Length && f == null; i++)
+        for (int i = 0; i + 6 <= chunk.Length; i++)
         {
             if (chunk[i] == Address && CrcOk(chunk, i, chunk.Length - i))
-                f = chunk[i..];
+                return chunk[i..];
         }
+        return null;
+    }
+
+    private bool IsBaudSwitch(byte[] chunk) => mode == Mode.MemoBus && Frame(chunk)?[1] == 0x72;
+
+    private byte[] AnswerMemoBus(byte[] chunk)
+    {
+        byte[] f = Frame(chunk);
         if (f == null)
             return null;
 
